@@ -916,7 +916,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
 
     public IEnumerator GetPlayerIDByUsername(NetworkObjectReference winner, string username)
     {
-        string endpoint = $"https://api.cardtable.example/api/Players/by-name/{Uri.EscapeDataString(username ?? string.Empty)}";
+        string endpoint = $"{MoneyTransactionsManager.ApiBaseUrl}/api/Players/by-name/{Uri.EscapeDataString(username ?? string.Empty)}";
 
         using (UnityWebRequest request = UnityWebRequest.Get(endpoint))
         {

@@ -1,0 +1,4 @@
+// Only named by a using static in NetworkedGameMode.
+public static class AfterShowDownMessageHandler
+{
+}
