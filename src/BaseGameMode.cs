@@ -416,9 +416,8 @@ public class BaseGameMode : MonoBehaviour
         // Reassign Dealer, Small Blind, and Big Blind
         ActivePlayers[dealerIndex].isDealer = true;
 
-        // Blinds are placed behind the dealer in list order; WrapPositionAmongAllPlayers subtracts
-        // one more, so with 3 players and dealer 0 the small blind is (0-2+3)%3 = 1 and the big
-        // blind (0-3+3)%3 = 0.
+        // Blinds are placed behind the dealer in list order, so with 3 players and dealer 0 the
+        // small blind is (0-1+3)%3 = 2 and the big blind (0-2+3)%3 = 1.
         smallBlindIndex = WrapPositionAmongAllPlayers(dealerIndex - 1);
         ActivePlayers[smallBlindIndex].isSmallBlind = true;
 
@@ -445,7 +444,7 @@ public class BaseGameMode : MonoBehaviour
         ActivePlayers[smallBlindIndex].isSmallBlind = true;
         ActivePlayers[bigBlindIndex].isBigBlind = true;
 
-        currentPlayerIndex = smallBlindIndex;
+        // The current index was already moved past the removed seat, so the turn goes on from it.
         GameManager.Instance.currentPlayer = ActivePlayers[currentPlayerIndex];
 
         MoveDealerButton();
@@ -454,10 +453,9 @@ public class BaseGameMode : MonoBehaviour
     // Function to rotate indices in a circular manner
     public int WrapPositionAmongAllPlayers(int a)
     {
-        // With a = index - 1 this moves one seat back, not forward: with 4 players, index 0 gives
-        // (0-2+4)%4 = 2, not 3, so callers passing dealerIndex - 1 step two seats. Negative
-        // results are avoided only while a - 1 >= -Count.
-        return (a - 1 + ActivePlayers.Count) % ActivePlayers.Count;
+        // With a = index - 1 this moves one seat back: with 4 players, index 0 gives (0-1+4)%4 = 3.
+        // Negative results are avoided only while a >= -Count.
+        return (a + ActivePlayers.Count) % ActivePlayers.Count;
     }
 
     protected void MoveDealerButton()
@@ -624,7 +622,7 @@ public class BaseGameMode : MonoBehaviour
         // Move to next player
         do
         {
-            currentPlayerIndex = WrapPositionAmongAllPlayers(currentPlayerIndex - 1);
+            currentPlayerIndex = WrapPositionAmongAllPlayers(currentPlayerIndex + 1);
             GameManager.Instance.currentPlayer = ActivePlayers[currentPlayerIndex]; // Synchronize with GameManager
         } while (!ActivePlayers.Contains(GameManager.Instance.currentPlayer));
     }

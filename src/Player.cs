@@ -24,8 +24,8 @@ public class Player : MonoBehaviour
 
     public void PostBlind(int blindAmount)
     {
-        // Only a stack strictly larger than the blind stays in play; an exact match also takes the
-        // else branch, so a seat with 20 posting a 20 blind goes all-in and leaves the table.
+        // Only a stack strictly larger than the blind keeps chips; an exact match also takes the
+        // else branch, so a seat with 20 posting a 20 blind goes all-in and plays the hand for the pot.
         if (playerMoney > blindAmount)
         {
             playerMoney -= blindAmount;
@@ -37,7 +37,6 @@ public class Player : MonoBehaviour
             // would add nothing to the pot.
             GameManager.Instance.AddToPot(playerMoney);
             playerMoney = 0;
-            GameManager.Instance.activeGameMode.RemovePlayer(Core);
         }
 
         Core.UpdateMoneyUI();

@@ -150,6 +150,7 @@ public class PlayerActions : MonoBehaviour
         player.DecreasePlayerMoney(price);
         player.IncreaseCurrentBet(price);
         GameManager.Instance.AddToPot(price);
+        player.UpdateMoneyUI();
     }
 
     private void BetUpTo(PlayerCore player, int targetBet)

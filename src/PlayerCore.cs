@@ -511,16 +511,16 @@ public class PlayerCore : MonoBehaviour
     {
 
         // A stack equal to the big blind also counts as broke, e.g. 20 chips with a 20 big blind
-        // removes the seat.
+        // marks the seat broke; it is removed at the next PromoteWinners unless it wins that hand.
         if (GetPlayerMoney() <= GameManager.Instance.GetBigBlind())
         {
             if (activeMode == PlayingMode.Normal)
             {
-                GameManager.Instance.activeGameMode.RemovePlayer(this);
+                GameManager.Instance.activeGameMode.MadeBroke(this);
             }
             else
             {
-                GameManager.Instance.networkedGameMode.RemovePlayer(this);
+                GameManager.Instance.networkedGameMode.MadeBroke(this);
             }
         }
     }

@@ -1,0 +1,185 @@
+// The Spin & Go scene built in code as Unity would load it, and the text screen that plays it.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class SpinGame
+{
+    public GameManager GameManager;
+    public SpinAndGo Mode;
+    public SinglePlayer_UIManager ActionUI;
+    public Button LeaveButton;
+    public SlotMachine Slots;
+    public string LoadedScene;
+
+    private readonly TextReader input;
+    private readonly TextWriter output;
+
+    public SpinGame(TextReader input, TextWriter output, int buyIn = 500)
+    {
+        this.input = input;
+        this.output = output;
+        Engine.Reset();
+        Engine.SceneLoader = scene => LoadedScene = scene;
+        Engine.BeginScene();
+
+        var canvas = SceneKit.Node("Canvas").transform;
+        GameManager = SceneKit.GameManager(GameManager.GameMode.SpinAndGo, canvas);
+
+        Mode = SceneKit.Add<SpinAndGo>("SpinAndGo");
+        SceneKit.Set(Mode, "playerPrefab", SceneKit.Seat(false));
+        Mode.dealerButton = SceneKit.Node("DealerButton", canvas);
+        Mode.availableNames = new List<string> { "Ava", "Ben", "Cleo", "Dan", "Eve" };
+        Mode.WinnerCardUI = SceneKit.Text("WinnerText", canvas);
+        Mode.communityDeck = SceneKit.Node("Community_Cards", canvas).transform;
+        Mode.handDescriptionUI = SceneKit.Text("HandDescription", canvas);
+        Mode.PotUI = SceneKit.Text("Pot", canvas);
+        var chips = SceneKit.Add<ChipSystem>("PotChips", canvas);
+        chips.amountText = SceneKit.Text("PotChipsAmount", chips.transform);
+        SceneKit.Set(Mode, "chipSystem", chips);
+        SceneKit.Set(Mode, "roundNumberUI", SceneKit.Text("Round", canvas));
+        Mode.resultPanel = SceneKit.Node("ResultPanel", canvas);
+        Mode.resultText = SceneKit.Text("ResultText", Mode.resultPanel.transform);
+        Mode.resultPanel.SetActive(false);
+        SceneKit.Set(GameManager, "spinAndGoMode", Mode);
+
+        SceneKit.Add<PlayerActions>("PlayerActions");
+        ActionUI = SceneKit.Add<SinglePlayer_UIManager>("SinglePlayer_UIManager", canvas);
+        ActionUI.BaseLogic = SceneKit.ActionScreen(ActionUI.transform, new Dictionary<string, Action>
+        {
+            ["check"] = Mode.PlayerAction_Check, ["call"] = Mode.PlayerAction_Call, ["bet"] = Mode.PlayerAction_Bet,
+            ["double"] = Mode.PlayerAction_Double, ["min"] = Mode.PlayerAction_BetMin, ["half"] = Mode.PlayerAction_BetHalfPot,
+            ["pot"] = Mode.PlayerAction_BetPot, ["allin"] = Mode.PlayerAction_All_In, ["fold"] = Mode.PlayerAction_Fold,
+        });
+        ActionUI.actionScreen = ActionUI.BaseLogic.gameObject;
+        LeaveButton = SceneKit.Button("Leave", canvas, Mode.GotoLobby);
+
+        SceneKit.Add<MultiplayerManager>("MultiplayerManager").activeGameMode = MultiplayerGameMode.Normal;
+        SceneKit.Add<DataManager>("DataManager").BuyInPrice = buyIn;
+        SceneKit.Add<MoneyTransactionsManager>("MoneyTransactionsManager");
+        SceneKit.Add<AdvancedPokerHandEvaluator>("AdvancedPokerHandEvaluator");
+        Slots = SceneKit.SlotMachine(4);
+
+        Engine.EndScene();
+    }
+
+    /// <summary>The seats' chips plus the pot: what the table holds.</summary>
+    public int TableChips() => Mode.AllPlayers.Sum(p => p.GetPlayerMoney()) + Mode.GetPotAmount();
+
+    /// <summary>Runs frames until the game ends or the scene changes; returns the result or the scene asked for.</summary>
+    public string Run(float maxSeconds = 36000f, Action eachFrame = null)
+    {
+        bool prompted = false, inputOver = false, prizeShown = false;
+        string winnerText = "";
+        float prizeShownAt = -1;
+        while (Time.time < maxSeconds)
+        {
+            Engine.Frame(0.05f);
+            eachFrame?.Invoke();
+            if (LoadedScene != null)
+            {
+                output.WriteLine($"Scene loaded: {LoadedScene}");
+                return LoadedScene;
+            }
+            // The strips stop on the prize within 4 s of the spin's end.
+            if (Slots.ShownText != "" && prizeShownAt < 0) prizeShownAt = Time.time + 4.5f;
+            if (prizeShownAt > 0 && Time.time >= prizeShownAt && !prizeShown)
+            {
+                prizeShown = true;
+                output.WriteLine($"Prize on the slot strips: [{string.Join(" ", Slots.strips.Select(SceneKit.StripSymbol))}]  (prize {Mode.RewardAmount})");
+            }
+            if (Mode.WinnerCardUI.text != winnerText)
+            {
+                winnerText = Mode.WinnerCardUI.text;
+                if (winnerText != "") output.WriteLine($"*** {winnerText.Trim()}");
+            }
+            if (Mode.resultPanel.activeSelf)
+            {
+                output.WriteLine($"=== {Mode.resultText.text}");
+                return Mode.resultText.text;
+            }
+            bool screenOpen = ActionUI.actionScreen.activeSelf;
+            if (screenOpen && !prompted && !inputOver) inputOver = !Prompt();
+            prompted = screenOpen;
+        }
+        output.WriteLine("(time limit reached)");
+        return null;
+    }
+
+    private bool Prompt()
+    {
+        PrintTable();
+        var buttons = Buttons();
+        output.WriteLine("Buttons: " + string.Join(" ", buttons.Where(b => b.Value.interactable).Select(b => b.Key)) + " leave");
+        while (true)
+        {
+            output.Write("> ");
+            string line = input.ReadLine();
+            if (line == null)
+            {
+                output.WriteLine("(end of input: the clock runs on)");
+                return false;
+            }
+            line = line.Trim().ToLowerInvariant();
+            if (line == "leave")
+            {
+                LeaveButton.onClick.Invoke();
+                return true;
+            }
+            if (!buttons.TryGetValue(line, out Button button))
+            {
+                output.WriteLine("Unknown command. Type one of: " + string.Join(" ", buttons.Keys) + " leave");
+                continue;
+            }
+            if (!button.interactable)
+            {
+                output.WriteLine($"{line} is disabled now.");
+                continue;
+            }
+            button.onClick.Invoke();
+            return true;
+        }
+    }
+
+    private Dictionary<string, Button> Buttons()
+    {
+        var ui = ActionUI.BaseLogic;
+        return new Dictionary<string, Button>
+        {
+            ["check"] = ui.checkButton, ["call"] = ui.callButton, ["bet"] = ui.betButton, ["double"] = ui.doubleButton,
+            ["min"] = ui.minButton, ["half"] = ui.halfPotButton, ["pot"] = ui.potButton, ["allin"] = ui.allInButton,
+            ["fold"] = ui.foldButton,
+        };
+    }
+
+    private void PrintTable()
+    {
+        output.WriteLine();
+        output.WriteLine($"{Text("Round")} | {Mode.PotUI.text} | highest bet {Mode.currentHighestBet} | Board: {Cards(Mode.communityDeck)}");
+        foreach (PlayerCore seat in Mode.AllPlayers)
+        {
+            string turn = seat == GameManager.currentPlayer ? "->" : "  ";
+            string dealer = Mode.dealerButton.transform.parent == seat.FindButtonPosition() ? " (D)" : "";
+            string folded = seat.GetFoldStatus() ? " (folded)" : "";
+            output.WriteLine($"{turn} {seat.nameText.text,-8} {seat.moneyText.text,6}  {seat.ActionText.text,-8} {Cards(seat.handUI)}{dealer}{folded}");
+        }
+        if (Mode.handDescriptionUI.text != "") output.WriteLine($"Your hand: {Mode.handDescriptionUI.text}");
+    }
+
+    private static string Text(string name) => GameObject.FindObjectsOfType<TMPro.TextMeshProUGUI>().FirstOrDefault(t => t.name == name)?.text;
+
+    /// <summary>The cards under a transform as the screen shows them; a card back shows as ??.</summary>
+    public static string Cards(Transform parent)
+    {
+        var names = new List<string>();
+        foreach (Transform child in parent)
+        {
+            var image = child.GetComponent<Image>();
+            if (image != null && image.sprite != null) names.Add(image.sprite.name == "Back" ? "??" : image.sprite.name);
+        }
+        return string.Join(" ", names);
+    }
+}
