@@ -19,13 +19,9 @@ public class LobbyManager : MonoBehaviour
     {
         try
         {
-            // The lobby service needs initialised services and a signed-in player; the host joins
-            // anonymously when nobody has signed in yet.
+            // Signing in is the login's part (AuthManager): creating a lobby does not sign anyone in,
+            // so Buy In still asks a player who has not logged in to do so.
             await UnityServices.InitializeAsync();
-            if (!AuthenticationService.Instance.IsSignedIn)
-            {
-                await AuthenticationService.Instance.SignInAnonymouslyAsync();
-            }
 
             string stake = DataManager.Instance.BuyInPrice.ToString();
 

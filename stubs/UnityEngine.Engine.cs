@@ -47,6 +47,8 @@ namespace UnityEngine
             SceneLoader = null;
             SceneManager.LastLoadedScene = null;
             PlayerPrefs.Clear();
+            Unity.Services.Lobbies.LobbyService.Instance.Clear();
+            Unity.Services.Authentication.AuthenticationService.Instance.SignOut();
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             lock (Debug.Lines) Debug.Lines.Clear();
         }
