@@ -11,6 +11,11 @@ public static class Program
             case "spin":
                 new SpinGame(Console.In, Console.Out).Run();
                 return 0;
+            case "friends":
+            case "tournament":
+                using (var game = new OnlineGame(Console.In, Console.Out, scene == "friends" ? GameManager.GameMode.PlayWithFriends : GameManager.GameMode.Tournament, args.Length > 1 ? int.Parse(args[1]) : 2))
+                    game.Run();
+                return 0;
             case "lobby":
                 new LobbyScreen(Console.Out).Run(Console.In);
                 return 0;

@@ -135,7 +135,6 @@ public class NetworkPlayer : NetworkBehaviour
         {
             GameManager.Instance.networkedGameMode.AddToPotServerRpc(playerMoney.Value);
             SetPlayerMoneyServerRpc(0);
-            GameManager.Instance.networkedGameMode.RemovePlayer(this.player);
         }
         player.UpdateMoneyUI();
     }

@@ -124,7 +124,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
     [ServerRpc(RequireOwnership = false)]
     protected void UpdatePotServerRpc()
     {
-        PotUI.text = "Port: " + PotAmount.ToString();
+        PotUI.text = "Port: " + PotAmount.Value.ToString();
         chipSystem.UpdateMoney(PotAmount.Value, true);
     }
 
@@ -483,7 +483,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
             return null; // No players to iterate through
         }
 
-        if (ActivePlayersCount() == 1)
+        if (ActivePlayersCount() == 1 && !isWinnerDetermined.Value)
         {
             ForceShowdownServerRpc();
 
@@ -544,6 +544,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
                 PrepareNextPostBlind();
                 break;
             case GamePhase.River:
+                isDealingCards.Value = false;
                 DetermineWinnerServerRpc();
                 yield break;
         }
@@ -734,15 +735,15 @@ public partial class NetworkedGameMode : NetworkBehaviour
             int remainingPot = potAmount - sidePotAmount;
             List<PlayerCore> eligiblePlayers = GetActivePlayers();
 
-            // Determine winner for side pots (if any)
+            // Determine winner for side pots (if any), then the main pot, whose winner is announced
             if (remainingPot > 0)
             {
-                DetermineWinnerForPot(remainingPot, eligiblePlayers);
-
                 foreach (var pot in potDictionary)
                 {
-                    DetermineWinnerForPot(pot.Key, pot.Value);
+                    DetermineWinnerForPot(pot.Key, pot.Value.Where(p => !p.GetFoldStatus()).ToList(), false);
                 }
+
+                DetermineWinnerForPot(remainingPot, eligiblePlayers);
             }
             else
             {
@@ -817,8 +818,8 @@ public partial class NetworkedGameMode : NetworkBehaviour
                 // Check if the player has folded
                 if (actionPlayer.GetFoldStatus())
                 {
-                    // Re-evaluate positions if a player has folded
-                    ReEvaluatePlayerPositionsServerRpc(AllPlayers.IndexOf(actionPlayer));
+                    // A folded player no longer counts among those who acted; the turn moves on from it
+                    PlayedPlayers.Remove(actionPlayer);
                 }
             }
         }
@@ -837,7 +838,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
         }
     }
 
-    protected void DetermineWinnerForPot(int potAmount, List<PlayerCore> eligiblePlayers)
+    protected void DetermineWinnerForPot(int potAmount, List<PlayerCore> eligiblePlayers, bool lastPot = true)
     {
         if (eligiblePlayers.Count == 0) return;
 
@@ -884,6 +885,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
             winner.networkPlayer.playerMoney.Value += winningsPerPlayer;
             winner.UpdateMoneyUI();
         }
+        if (!lastPot) return;
 
         PotAmount.Value = 0;
         UpdatePotServerRpc();
@@ -1243,11 +1245,11 @@ public partial class NetworkedGameMode : NetworkBehaviour
 
     protected IEnumerator WaitAndStartNextHand()
     {
-        isWinnerDetermined.Value = false;
-        ShowDownActive.Value = false;
         PotAmount.Value = 0;
 
         yield return new WaitForSeconds(5f);
+        isWinnerDetermined.Value = false;
+        ShowDownActive.Value = false;
 
         UpdatePotServerRpc();
 

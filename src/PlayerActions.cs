@@ -12,6 +12,8 @@ public class PlayerActions : MonoBehaviour
 
     // Side pot amount -> seats that may win it. Emptied at the start of a hand, kept across its streets.
     public Dictionary<int, List<PlayerCore>> sidePots = new Dictionary<int, List<PlayerCore>>();
+    // The amounts this street's side pots are filed under; each street starts anew.
+    private readonly List<int> streetSidePots = new List<int>();
 
     private void Awake()
     {
@@ -99,6 +101,7 @@ public class PlayerActions : MonoBehaviour
 
     public void ResetActions()
     {
+        streetSidePots.Clear();
         // An empty pot means a new hand is starting (between streets the pot holds at least the blinds).
         if (GameManager.Instance.GetPotAmount() == 0)
         {
@@ -182,22 +185,26 @@ public class PlayerActions : MonoBehaviour
     }
 
     /// <summary>
-    /// An all-in below the highest bet: what the others put in above it this street becomes a side
-    /// pot that only they may win.
+    /// Each all-in still in the hand caps what it can win: what the others put in above it this street
+    /// (up to the next all-in) is a side pot that only they may win. Filed again after every payment.
     /// </summary>
     private void CheckForSidePot(PlayerCore player)
     {
-        int playerBet = player.GetCurrentBet();
-        if (player.GetPlayerMoney() > 0 || playerBet >= GameManager.Instance.GetCurrentHighestBet()) return;
+        List<PlayerCore> inHand = GameManager.Instance.GetActivePlayers().Where(p => !p.GetFoldStatus()).ToList();
+        List<int> caps = inHand.Where(p => p.GetPlayerMoney() == 0).Select(p => p.GetCurrentBet()).Distinct().OrderBy(c => c).ToList();
+        streetSidePots.ForEach(amount => sidePots.Remove(amount));
+        streetSidePots.Clear();
 
-        List<PlayerCore> contributors = GameManager.Instance.GetActivePlayers()
-            .Where(p => p != player && !p.GetFoldStatus() && p.GetCurrentBet() > playerBet)
-            .ToList();
-        int excess = contributors.Sum(p => p.GetCurrentBet() - playerBet);
-
-        if (excess > 0)
+        for (int i = 0; i < caps.Count; i++)
         {
-            sidePots[excess] = contributors;
+            int top = i + 1 < caps.Count ? caps[i + 1] : int.MaxValue;
+            List<PlayerCore> contributors = inHand.Where(p => p.GetCurrentBet() > caps[i]).ToList();
+            int amount = contributors.Sum(p => Mathf.Min(p.GetCurrentBet(), top) - caps[i]);
+            if (amount > 0)
+            {
+                sidePots[amount] = contributors;
+                streetSidePots.Add(amount);
+            }
         }
     }
 }

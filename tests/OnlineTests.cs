@@ -1,0 +1,80 @@
+using System.IO;
+using System.Linq;
+using Unity.Netcode;
+using UnityEngine;
+using Xunit;
+
+// Plays the host's online scene: the lobby created, friends joined and connected, every seat typed for.
+public class OnlineTests
+{
+    static OnlineGame Game(string input, int players, GameManager.GameMode mode = GameManager.GameMode.PlayWithFriends)
+    {
+        UnityEngine.Random.InitState(7);
+        return new OnlineGame(new StringReader(input), TextWriter.Null, mode, players);
+    }
+
+    [Fact] // J9
+    public void OnlineHandToShowdownKeepsTheChipsAndPaysTheWinner()
+    {
+        using var game = Game(string.Join("\n", Enumerable.Repeat("check", 8)), 2);
+        string winner = null, pot = null;
+        int[] money = null;
+        int chips = 0, board = 0;
+        game.Run(60, () =>
+        {
+            if (winner != null || game.Mode.WinnerCardUI.text == "") return;
+            winner = game.Mode.WinnerCardUI.text.Replace(" is the winner!", "").Trim();
+            money = game.Mode.AllPlayers.Select(p => p.GetPlayerMoney()).ToArray();
+            chips = game.TableChips();
+            pot = game.Mode.PotUI.text;
+            board = game.Mode.communityCards.Count;
+        });
+        Assert.Equal(5, board);
+        Assert.Equal(1000, chips);
+        Assert.Equal("Port: 0", pot);
+        Assert.Equal(game.Mode.AllPlayers.Select(p => p.GetPlayerName() == winner ? 520 : 480), money);
+    }
+
+    [Fact] // J10
+    public void UltimateWinnersRewardReachesTheServerAndAnUnknownNameIsOnlyLogged()
+    {
+        foreach (bool known in new[] { true, false })
+        {
+            using var game = Game("allin\nallin", 2, GameManager.GameMode.Tournament);
+            if (!known) game.Server.PlayerIds.Clear();
+            string name = game.Run(120).Replace("Ultimate winner: ", "");
+            Assert.True(game.CloseButton.gameObject.activeSelf);
+            Assert.Equal(game.Server.HouseBalance, MoneyTransactionsManager.Instance.GetBankBalance());
+            if (known)
+            {
+                Assert.Equal(new[] { (game.Server.PlayerIds[name], 950f) }, game.Server.Rewards);
+            }
+            else
+            {
+                Assert.Empty(game.Server.Rewards);
+                Assert.Contains($"[error] Failed to retrieve PlayerID for {name}: HTTP/1.1 404 Not Found", Debug.Lines);
+            }
+        }
+    }
+
+    [Fact] // J11
+    public void PlayerCardsShowFaceUpOnlyOnTheLocalSeat()
+    {
+        using var game = Game("", 3);
+        game.Run(3);
+        var cards = new[] { new CardData(Suit.Spades, Rank.Ace), new CardData(Suit.Hearts, Rank.King) };
+        foreach (PlayerCore seat in game.Mode.AllPlayers)
+            seat.networkPlayer.SetPlayerCardsClientRpc(cards, seat.GetComponent<NetworkObject>().OwnerClientId);
+        Engine.Frame();
+        Assert.Equal(new[] { "As Kh", "?? ??", "?? ??" }, game.Mode.AllPlayers.Select(p => SpinGame.Cards(p.handUI)));
+        Assert.All(game.Mode.AllPlayers, p => Assert.Equal("As Kh", string.Join(" ", p.hand.Select(c => c.name))));
+    }
+
+    [Fact] // J15
+    public void SyncScaleSetsTheScale()
+    {
+        using var game = Game("", 2);
+        game.Table.SyncScaleClientRpc(new Vector3(0.8f, 0.8f, 1f));
+        Assert.Equal(new Vector3(0.8f, 0.8f, 1f), game.Table.transform.localScale);
+    }
+}
