@@ -15,6 +15,8 @@ public class SpinGame
     public SlotMachine Slots;
     public string LoadedScene;
 
+    // The game's server stand-in, one per process; the MoneyTransactionsManager reads the house balance from it.
+    private static GameServer server;
     private readonly TextReader input;
     private readonly TextWriter output;
 
@@ -24,6 +26,7 @@ public class SpinGame
         this.output = output;
         Engine.Reset();
         Engine.SceneLoader = scene => LoadedScene = scene;
+        PlayerPrefs.SetString("ApiBaseUrl", (server ??= new GameServer()).Url);
         Engine.BeginScene();
 
         var canvas = SceneKit.Node("Canvas").transform;
