@@ -155,47 +155,7 @@ public class OnlineGame : IDisposable
     private bool Prompt()
     {
         PrintTable();
-        var buttons = Buttons();
-        output.WriteLine($"{GameManager.currentPlayer.GetPlayerName()} to act. Buttons: " + string.Join(" ", buttons.Where(b => b.Value.interactable).Select(b => b.Key)) + " leave");
-        while (true)
-        {
-            output.Write("> ");
-            string line = input.ReadLine();
-            if (line == null)
-            {
-                output.WriteLine("(end of input: the clock runs on)");
-                return false;
-            }
-            line = line.Trim().ToLowerInvariant();
-            if (line == "leave")
-            {
-                CloseButton.onClick.Invoke();
-                return true;
-            }
-            if (!buttons.TryGetValue(line, out Button button))
-            {
-                output.WriteLine("Unknown command. Type one of: " + string.Join(" ", buttons.Keys) + " leave");
-                continue;
-            }
-            if (!button.interactable)
-            {
-                output.WriteLine($"{line} is disabled now.");
-                continue;
-            }
-            button.onClick.Invoke();
-            return true;
-        }
-    }
-
-    private Dictionary<string, Button> Buttons()
-    {
-        var ui = ActionUI.BaseLogic;
-        return new Dictionary<string, Button>
-        {
-            ["check"] = ui.checkButton, ["call"] = ui.callButton, ["bet"] = ui.betButton, ["double"] = ui.doubleButton,
-            ["min"] = ui.minButton, ["half"] = ui.halfPotButton, ["pot"] = ui.potButton, ["allin"] = ui.allInButton,
-            ["fold"] = ui.foldButton,
-        };
+        return SceneKit.Prompt(input, output, ActionUI.BaseLogic, CloseButton, $"{GameManager.currentPlayer.GetPlayerName()} to act. ");
     }
 
     private void PrintTable()

@@ -1,6 +1,8 @@
 // Helpers the host uses to build a scene's objects in code, the way Unity would load them from a scene file.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using TMPro;
 using Unity.Netcode;
 using UnityEngine;
@@ -160,5 +162,48 @@ public static class SceneKit
             StripEntry.EntryCategory.Thousand => "K",
             _ => "_",
         };
+    }
+
+    /// <summary>The action screen's buttons by the word that clicks them.</summary>
+    public static Dictionary<string, Button> Buttons(BaseLogic ui) => new Dictionary<string, Button>
+    {
+        ["check"] = ui.checkButton, ["call"] = ui.callButton, ["bet"] = ui.betButton, ["double"] = ui.doubleButton,
+        ["min"] = ui.minButton, ["half"] = ui.halfPotButton, ["pot"] = ui.potButton, ["allin"] = ui.allInButton,
+        ["fold"] = ui.foldButton,
+    };
+
+    /// <summary>Reads typed words until one clicks an enabled button (or leave); false at the end of input.</summary>
+    public static bool Prompt(TextReader input, TextWriter output, BaseLogic ui, Button leave, string heading)
+    {
+        var buttons = Buttons(ui);
+        output.WriteLine(heading + "Buttons: " + string.Join(" ", buttons.Where(b => b.Value.interactable).Select(b => b.Key)) + " leave");
+        while (true)
+        {
+            output.Write("> ");
+            string line = input.ReadLine();
+            if (line == null)
+            {
+                output.WriteLine("(end of input: the clock runs on)");
+                return false;
+            }
+            line = line.Trim().ToLowerInvariant();
+            if (line == "leave")
+            {
+                leave.onClick.Invoke();
+                return true;
+            }
+            if (!buttons.TryGetValue(line, out Button button))
+            {
+                output.WriteLine("Unknown command. Type one of: " + string.Join(" ", buttons.Keys) + " leave");
+                continue;
+            }
+            if (!button.interactable)
+            {
+                output.WriteLine($"{line} is disabled now.");
+                continue;
+            }
+            button.onClick.Invoke();
+            return true;
+        }
     }
 }

@@ -115,47 +115,7 @@ public class SpinGame
     private bool Prompt()
     {
         PrintTable();
-        var buttons = Buttons();
-        output.WriteLine("Buttons: " + string.Join(" ", buttons.Where(b => b.Value.interactable).Select(b => b.Key)) + " leave");
-        while (true)
-        {
-            output.Write("> ");
-            string line = input.ReadLine();
-            if (line == null)
-            {
-                output.WriteLine("(end of input: the clock runs on)");
-                return false;
-            }
-            line = line.Trim().ToLowerInvariant();
-            if (line == "leave")
-            {
-                LeaveButton.onClick.Invoke();
-                return true;
-            }
-            if (!buttons.TryGetValue(line, out Button button))
-            {
-                output.WriteLine("Unknown command. Type one of: " + string.Join(" ", buttons.Keys) + " leave");
-                continue;
-            }
-            if (!button.interactable)
-            {
-                output.WriteLine($"{line} is disabled now.");
-                continue;
-            }
-            button.onClick.Invoke();
-            return true;
-        }
-    }
-
-    private Dictionary<string, Button> Buttons()
-    {
-        var ui = ActionUI.BaseLogic;
-        return new Dictionary<string, Button>
-        {
-            ["check"] = ui.checkButton, ["call"] = ui.callButton, ["bet"] = ui.betButton, ["double"] = ui.doubleButton,
-            ["min"] = ui.minButton, ["half"] = ui.halfPotButton, ["pot"] = ui.potButton, ["allin"] = ui.allInButton,
-            ["fold"] = ui.foldButton,
-        };
+        return SceneKit.Prompt(input, output, ActionUI.BaseLogic, LeaveButton, "");
     }
 
     private void PrintTable()
