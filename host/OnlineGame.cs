@@ -163,11 +163,7 @@ public class OnlineGame : IDisposable
         output.WriteLine();
         output.WriteLine($"{Mode.PotUI.text} | highest bet {Mode.currentHighestBet.Value} | Board: {SpinGame.Cards(Mode.communityDeck)}");
         foreach (PlayerCore seat in Mode.AllPlayers)
-        {
-            string turn = seat == GameManager.currentPlayer ? "->" : "  ";
-            string folded = seat.GetFoldStatus() ? " (folded)" : "";
-            output.WriteLine($"{turn} {seat.nameText.text,-8} {seat.moneyText.text,6}  {seat.ActionText.text,-8} {SpinGame.Cards(seat.handUI)}{folded}");
-        }
+            output.WriteLine(SceneKit.SeatLine(seat, GameManager.currentPlayer, ""));
         if (Mode.handDescriptionUI.text != "") output.WriteLine($"Your hand: {Mode.handDescriptionUI.text}");
     }
 

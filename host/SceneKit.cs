@@ -206,4 +206,12 @@ public static class SceneKit
             return true;
         }
     }
+
+    /// <summary>One seat as the table shows it: turn arrow, name, money, last action, cards, then the marks given.</summary>
+    public static string SeatLine(PlayerCore seat, PlayerCore current, string marks)
+    {
+        string turn = seat == current ? "->" : "  ";
+        string folded = seat.GetFoldStatus() ? " (folded)" : "";
+        return $"{turn} {seat.nameText.text,-8} {seat.moneyText.text,6}  {seat.ActionText.text,-8} {SpinGame.Cards(seat.handUI)}{marks}{folded}";
+    }
 }

@@ -17,6 +17,7 @@ public class SpinGame
 
     // The game's server stand-in, one per process; the MoneyTransactionsManager reads the house balance from it.
     private static GameServer server;
+    private readonly TMPro.TextMeshProUGUI roundText;
     private readonly TextReader input;
     private readonly TextWriter output;
 
@@ -43,7 +44,8 @@ public class SpinGame
         var chips = SceneKit.Add<ChipSystem>("PotChips", canvas);
         chips.amountText = SceneKit.Text("PotChipsAmount", chips.transform);
         SceneKit.Set(Mode, "chipSystem", chips);
-        SceneKit.Set(Mode, "roundNumberUI", SceneKit.Text("Round", canvas));
+        roundText = SceneKit.Text("Round", canvas);
+        SceneKit.Set(Mode, "roundNumberUI", roundText);
         Mode.resultPanel = SceneKit.Node("ResultPanel", canvas);
         Mode.resultText = SceneKit.Text("ResultText", Mode.resultPanel.transform);
         Mode.resultPanel.SetActive(false);
@@ -121,18 +123,11 @@ public class SpinGame
     private void PrintTable()
     {
         output.WriteLine();
-        output.WriteLine($"{Text("Round")} | {Mode.PotUI.text} | highest bet {Mode.currentHighestBet} | Board: {Cards(Mode.communityDeck)}");
+        output.WriteLine($"{roundText.text} | {Mode.PotUI.text} | highest bet {Mode.currentHighestBet} | Board: {Cards(Mode.communityDeck)}");
         foreach (PlayerCore seat in Mode.AllPlayers)
-        {
-            string turn = seat == GameManager.currentPlayer ? "->" : "  ";
-            string dealer = Mode.dealerButton.transform.parent == seat.FindButtonPosition() ? " (D)" : "";
-            string folded = seat.GetFoldStatus() ? " (folded)" : "";
-            output.WriteLine($"{turn} {seat.nameText.text,-8} {seat.moneyText.text,6}  {seat.ActionText.text,-8} {Cards(seat.handUI)}{dealer}{folded}");
-        }
+            output.WriteLine(SceneKit.SeatLine(seat, GameManager.currentPlayer, Mode.dealerButton.transform.parent == seat.FindButtonPosition() ? " (D)" : ""));
         if (Mode.handDescriptionUI.text != "") output.WriteLine($"Your hand: {Mode.handDescriptionUI.text}");
     }
-
-    private static string Text(string name) => GameObject.FindObjectsOfType<TMPro.TextMeshProUGUI>().FirstOrDefault(t => t.name == name)?.text;
 
     /// <summary>The cards under a transform as the screen shows them; a card back shows as ??.</summary>
     public static string Cards(Transform parent)
