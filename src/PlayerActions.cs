@@ -12,8 +12,8 @@ public class PlayerActions : MonoBehaviour
 
     // Side pot amount -> seats that may win it. Emptied at the start of a hand, kept across its streets.
     public Dictionary<int, List<PlayerCore>> sidePots = new Dictionary<int, List<PlayerCore>>();
-    // The amounts this street's side pots are filed under; each street starts anew.
-    private readonly List<int> streetSidePots = new List<int>();
+    // What each seat put in on the earlier streets of this hand.
+    private readonly Dictionary<PlayerCore, int> earlierBets = new Dictionary<PlayerCore, int>();
 
     private void Awake()
     {
@@ -101,15 +101,17 @@ public class PlayerActions : MonoBehaviour
 
     public void ResetActions()
     {
-        streetSidePots.Clear();
         // An empty pot means a new hand is starting (between streets the pot holds at least the blinds).
-        if (GameManager.Instance.GetPotAmount() == 0)
+        bool newHand = GameManager.Instance.GetPotAmount() == 0;
+        if (newHand)
         {
             sidePots.Clear();
+            earlierBets.Clear();
         }
 
         foreach (PlayerCore player in GameManager.Instance.GetActivePlayers())
         {
+            if (!newHand) earlierBets[player] = HandBet(player);
             SetPlayerHasPerformedAction(player, false);
         }
     }
@@ -184,26 +186,31 @@ public class PlayerActions : MonoBehaviour
         }
     }
 
+    private int HandBet(PlayerCore player)
+    {
+        return (earlierBets.TryGetValue(player, out int earlier) ? earlier : 0) + player.GetCurrentBet();
+    }
+
     /// <summary>
-    /// Each all-in still in the hand caps what it can win: what the others put in above it this street
-    /// (up to the next all-in) is a side pot that only they may win. Filed again after every payment.
+    /// Each all-in still in the hand caps what it can win: what the others put in above it on every street
+    /// of the hand (up to the next all-in) is a side pot that only they may win. Filed again after every payment.
     /// </summary>
     private void CheckForSidePot(PlayerCore player)
     {
         List<PlayerCore> inHand = GameManager.Instance.GetActivePlayers().Where(p => !p.GetFoldStatus()).ToList();
-        List<int> caps = inHand.Where(p => p.GetPlayerMoney() == 0).Select(p => p.GetCurrentBet()).Distinct().OrderBy(c => c).ToList();
-        streetSidePots.ForEach(amount => sidePots.Remove(amount));
-        streetSidePots.Clear();
+        // Seats that folded after an earlier street still leave what they put in to the pots.
+        List<PlayerCore> bettors = inHand.Union(earlierBets.Keys).ToList();
+        List<int> caps = inHand.Where(p => p.GetPlayerMoney() == 0).Select(HandBet).Distinct().OrderBy(c => c).ToList();
+        sidePots.Clear();
 
         for (int i = 0; i < caps.Count; i++)
         {
             int top = i + 1 < caps.Count ? caps[i + 1] : int.MaxValue;
-            List<PlayerCore> contributors = inHand.Where(p => p.GetCurrentBet() > caps[i]).ToList();
-            int amount = contributors.Sum(p => Mathf.Min(p.GetCurrentBet(), top) - caps[i]);
+            List<PlayerCore> contributors = inHand.Where(p => HandBet(p) > caps[i]).ToList();
+            int amount = bettors.Sum(p => Mathf.Clamp(HandBet(p), caps[i], top) - caps[i]);
             if (amount > 0)
             {
                 sidePots[amount] = contributors;
-                streetSidePots.Add(amount);
             }
         }
     }

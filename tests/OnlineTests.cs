@@ -57,6 +57,30 @@ public class OnlineTests
         }
     }
 
+    [Fact] // J9
+    public void SidePotsAboveAnAllInAddUpOverEveryStreet()
+    {
+        using var game = Game("", 3);
+        game.Run(3);
+        var actions = PlayerActions.Instance;
+        PlayerCore a = game.Mode.AllPlayers[0], b = game.Mode.AllPlayers[1], c = game.Mode.AllPlayers[2];
+        a.SetPlayerMoney(100);
+        actions.All_In(a);
+        actions.Call(b);
+        actions.Call(c);
+        for (int street = 0; street < 2; street++)
+        {
+            // The flop and the turn, started as the game starts a street.
+            actions.ResetActions();
+            game.Mode.AllPlayers.ForEach(p => p.ResetForNewRound());
+            game.GameManager.SetCurrentHighestBet(0);
+            actions.Raise(b, 50);
+            actions.Call(c);
+        }
+        Assert.Equal(new[] { 200 }, actions.sidePots.Keys);
+        Assert.Equal(new[] { b, c }, actions.sidePots[200]);
+    }
+
     [Fact] // J11
     public void PlayerCardsShowFaceUpOnlyOnTheLocalSeat()
     {
