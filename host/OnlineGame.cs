@@ -63,13 +63,13 @@ public class OnlineGame : IDisposable
 
         Engine.SceneLoader = scene =>
         {
-            if (scene == gameMode.ToString()) BuildGameScene(lobby);
+            if (scene == gameMode.ToString()) BuildGameScene();
             else LoadedScene = scene;
         };
         SceneManager.LoadScene(gameMode.ToString());
     }
 
-    private void BuildGameScene(Lobby lobby)
+    private void BuildGameScene()
     {
         Engine.BeginScene();
         var canvas = SceneKit.Node("Canvas").transform;
@@ -101,7 +101,6 @@ public class OnlineGame : IDisposable
 
         var multiplayer = SceneKit.Add<MultiplayerManager>("MultiplayerManager");
         multiplayer.activeGameMode = gameMode == GameManager.GameMode.Tournament ? MultiplayerGameMode.Tournament : MultiplayerGameMode.PlayWithFriends;
-        multiplayer.joinedLobby = lobby;
         SceneKit.Add<MoneyTransactionsManager>("MoneyTransactionsManager");
         Engine.EndScene();
     }

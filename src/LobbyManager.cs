@@ -46,6 +46,7 @@ public class LobbyManager : MonoBehaviour
 
             Lobby lobby = await LobbyService.Instance.CreateLobbyAsync(lobbyName, maxPlayers, options);
             MultiplayerManager.Instance.joinedLobby = lobby;
+            DataManager.Instance.SetGameData(lobby.Name, DataManager.Instance.BuyInPrice, lobby.Id);
             Debug.Log($"Created lobby {lobby.Name} ({lobby.LobbyCode}) for {lobby.MaxPlayers} players.");
         }
         catch (Exception ex)

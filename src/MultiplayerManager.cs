@@ -1,8 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Unity.Netcode;
 using UnityEngine;
+using Unity.Services.Lobbies;
 using Unity.Services.Lobbies.Models;
 
 /// <summary>
@@ -38,6 +40,10 @@ public class MultiplayerManager : NetworkBehaviour
 
         if (NetworkManager.Singleton.IsServer)
         {
+            // The lobby chosen on the lobby screen comes into this scene by its id (DataManager).
+            Task<Lobby> lobby = LobbyService.Instance.GetLobbyAsync(DataManager.Instance.LobbyId);
+            while (!lobby.IsCompleted) yield return null;
+            joinedLobby = lobby.Result;
             StartOnlineGame();
         }
     }

@@ -56,10 +56,15 @@ namespace Unity.Services.Lobbies
             return Task.FromResult(new QueryResponse { Results = lobbies.Where(lobby => !lobby.IsPrivate).ToList() });
         }
 
+        public Task<Lobby> GetLobbyAsync(string lobbyId)
+        {
+            return Task.FromResult(lobbies.FirstOrDefault(l => l.Id == lobbyId)
+                ?? throw new KeyNotFoundException($"Lobby {lobbyId} not found."));
+        }
+
         public Task<Lobby> JoinLobbyByIdAsync(string lobbyId, JoinLobbyByIdOptions options = null)
         {
-            Lobby lobby = lobbies.FirstOrDefault(l => l.Id == lobbyId)
-                ?? throw new KeyNotFoundException($"Lobby {lobbyId} not found.");
+            Lobby lobby = GetLobbyAsync(lobbyId).Result;
             if (lobby.Players.Count >= lobby.MaxPlayers)
                 throw new InvalidOperationException($"Lobby {lobbyId} is full.");
 
