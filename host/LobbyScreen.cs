@@ -87,10 +87,9 @@ public class LobbyScreen
     {
         var stakeData = new Dictionary<string, DataObject> { ["Stake"] = new DataObject(DataObject.VisibilityOptions.Public, stake.ToString()) };
         Lobby lobby = LobbyService.Instance.CreateLobbyAsync(name, maxPlayers, new CreateLobbyOptions { IsPrivate = false, Data = stakeData }).Result;
-        lobby.HostId = "device-" + playerNames[0];
         foreach (string playerName in playerNames)
         {
-            lobby.Players.Add(new Unity.Services.Lobbies.Models.Player("device-" + playerName, null, new Dictionary<string, PlayerDataObject>
+            lobby.Players.Add(new Unity.Services.Lobbies.Models.Player("device-" + playerName, new Dictionary<string, PlayerDataObject>
             {
                 ["PlayerName"] = new PlayerDataObject(PlayerDataObject.VisibilityOptions.Member, playerName),
             }));

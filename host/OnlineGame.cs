@@ -49,7 +49,7 @@ public class OnlineGame : IDisposable
             string name = FriendNames[i - 1];
             LobbyService.Instance.JoinLobbyByIdAsync(lobby.Id, new JoinLobbyByIdOptions
             {
-                Player = new Unity.Services.Lobbies.Models.Player($"friend-{i}", null, new Dictionary<string, PlayerDataObject>
+                Player = new Unity.Services.Lobbies.Models.Player($"friend-{i}", new Dictionary<string, PlayerDataObject>
                 {
                     ["PlayerName"] = new PlayerDataObject(PlayerDataObject.VisibilityOptions.Member, name),
                     ["PlayerMoney"] = new PlayerDataObject(PlayerDataObject.VisibilityOptions.Member, stake.ToString()),

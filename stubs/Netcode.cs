@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Temp, Persistent }
+    public enum Allocator { Temp }
 
     public struct FixedString32Bytes : IEquatable<FixedString32Bytes>
     {
@@ -34,8 +34,8 @@ namespace Unity.Netcode
     public struct ClientRpcSendParams { public IReadOnlyList<ulong> TargetClientIds; }
     public struct ClientRpcParams { public ClientRpcSendParams Send; }
 
-    public enum NetworkVariableReadPermission { Everyone, Owner }
-    public enum NetworkVariableWritePermission { Server, Owner }
+    public enum NetworkVariableReadPermission { Everyone }
+    public enum NetworkVariableWritePermission { Server }
 
     public class NetworkVariable<T>
     {
@@ -66,8 +66,6 @@ namespace Unity.Netcode
     {
         public static NetworkManager Singleton { get; private set; }
         public bool IsServer { get; private set; }
-        public bool IsHost { get; private set; }
-        public bool IsClient { get; private set; }
         public bool IsListening { get; private set; }
         public ulong LocalClientId => 0;
         public IReadOnlyList<ulong> ConnectedClientsIds => connectedClients;
@@ -87,7 +85,7 @@ namespace Unity.Netcode
 
         public bool StartHost()
         {
-            IsServer = IsHost = IsClient = IsListening = true;
+            IsServer = IsListening = true;
             connectedClients.Clear();
             connectedClients.Add(LocalClientId);
             return true;
@@ -103,40 +101,28 @@ namespace Unity.Netcode
 
         public void Shutdown()
         {
-            IsServer = IsHost = IsClient = IsListening = false;
+            IsServer = IsListening = false;
             connectedClients.Clear();
         }
     }
 
     public class NetworkObject : MonoBehaviour
     {
-        private static ulong nextObjectId = 1;
-        public ulong NetworkObjectId { get; private set; }
         public ulong OwnerClientId { get; private set; }
         public bool IsSpawned { get; private set; }
         public bool IsOwner => NetworkManager.Singleton != null && OwnerClientId == NetworkManager.Singleton.LocalClientId;
 
-        public void Spawn(bool destroyWithScene = false) => SpawnWithOwnership(0, destroyWithScene);
-
-        public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false)
+        public void SpawnWithOwnership(ulong clientId)
         {
             OwnerClientId = clientId;
-            NetworkObjectId = nextObjectId++;
             IsSpawned = true;
-            foreach (NetworkBehaviour behaviour in GetComponents<NetworkBehaviour>()) behaviour.OnNetworkSpawn();
         }
 
         public void Despawn(bool destroy = true)
         {
             if (!IsSpawned) return;
             IsSpawned = false;
-            foreach (NetworkBehaviour behaviour in GetComponents<NetworkBehaviour>()) behaviour.OnNetworkDespawn();
             if (destroy) Destroy(gameObject);
-        }
-
-        private void OnDestroy()
-        {
-            IsSpawned = false;
         }
     }
 
@@ -145,9 +131,8 @@ namespace Unity.Netcode
         private readonly NetworkObject networkObject;
         public NetworkObjectReference(NetworkObject networkObject) { this.networkObject = networkObject; }
         public static implicit operator NetworkObjectReference(NetworkObject networkObject) => new NetworkObjectReference(networkObject);
-        public static implicit operator NetworkObjectReference(GameObject gameObject) => new NetworkObjectReference(gameObject.GetComponent<NetworkObject>());
 
-        public bool TryGet(out NetworkObject networkObject, NetworkManager networkManager = null)
+        public bool TryGet(out NetworkObject networkObject)
         {
             networkObject = this.networkObject != null && this.networkObject.IsSpawned ? this.networkObject : null;
             return networkObject != null;
@@ -159,21 +144,12 @@ namespace Unity.Netcode
         public NetworkManager NetworkManager => Unity.Netcode.NetworkManager.Singleton;
         public NetworkObject NetworkObject => GetComponent<NetworkObject>();
         public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
-        public bool IsClient => NetworkManager != null && NetworkManager.IsClient;
-        public bool IsHost => NetworkManager != null && NetworkManager.IsHost;
         public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
-        public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
-        public ulong OwnerClientId => NetworkObject != null ? NetworkObject.OwnerClientId : 0;
-
-        public virtual void OnNetworkSpawn() { }
-        public virtual void OnNetworkDespawn() { }
         public virtual void OnDestroy() { }
     }
 
     public interface IReaderWriter
     {
-        bool IsReader { get; }
-        bool IsWriter { get; }
         void SerializeValue<T>(ref T value) where T : unmanaged;
     }
 
@@ -186,8 +162,6 @@ namespace Unity.Netcode
     {
         private TReaderWriter implementation;
         public BufferSerializer(TReaderWriter implementation) { this.implementation = implementation; }
-        public bool IsReader => implementation.IsReader;
-        public bool IsWriter => implementation.IsWriter;
         public void SerializeValue<T>(ref T value) where T : unmanaged => implementation.SerializeValue(ref value);
     }
 
@@ -199,7 +173,7 @@ namespace Unity.Netcode
         public void WriteNetworkSerializable<T>(in T value) where T : INetworkSerializable
         {
             T copy = value;
-            copy.NetworkSerialize(new BufferSerializer<BufferSerializerWriter>(new BufferSerializerWriter(this)));
+            copy.NetworkSerialize(new BufferSerializer<ByteWriter>(new ByteWriter(this)));
         }
 
         public byte[] ToArray() => Stream.ToArray();
@@ -213,26 +187,22 @@ namespace Unity.Netcode
         public void ReadNetworkSerializable<T>(out T value) where T : INetworkSerializable, new()
         {
             value = new T();
-            value.NetworkSerialize(new BufferSerializer<BufferSerializerReader>(new BufferSerializerReader(this)));
+            value.NetworkSerialize(new BufferSerializer<ByteReader>(new ByteReader(this)));
         }
     }
 
-    public struct BufferSerializerWriter : IReaderWriter
+    public struct ByteWriter : IReaderWriter
     {
         private readonly FastBufferWriter writer;
-        public BufferSerializerWriter(FastBufferWriter writer) { this.writer = writer; }
-        public bool IsReader => false;
-        public bool IsWriter => true;
+        public ByteWriter(FastBufferWriter writer) { this.writer = writer; }
         public void SerializeValue<T>(ref T value) where T : unmanaged
             => writer.Stream.Write(MemoryMarshal.AsBytes(MemoryMarshal.CreateSpan(ref value, 1)));
     }
 
-    public struct BufferSerializerReader : IReaderWriter
+    public struct ByteReader : IReaderWriter
     {
         private readonly FastBufferReader reader;
-        public BufferSerializerReader(FastBufferReader reader) { this.reader = reader; }
-        public bool IsReader => true;
-        public bool IsWriter => false;
+        public ByteReader(FastBufferReader reader) { this.reader = reader; }
         public void SerializeValue<T>(ref T value) where T : unmanaged
             => reader.Stream.ReadExactly(MemoryMarshal.AsBytes(MemoryMarshal.CreateSpan(ref value, 1)));
     }

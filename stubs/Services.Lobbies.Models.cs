@@ -9,7 +9,6 @@ namespace Unity.Services.Lobbies.Models
         public string Id { get; set; }
         public string Name { get; set; }
         public string LobbyCode { get; set; }
-        public string HostId { get; set; }
         public int MaxPlayers { get; set; }
         public bool IsPrivate { get; set; }
         public List<Player> Players { get; set; } = new List<Player>();
@@ -18,43 +17,37 @@ namespace Unity.Services.Lobbies.Models
 
     public class Player
     {
-        public Player(string id = null, string connectionInfo = null, Dictionary<string, PlayerDataObject> data = null)
+        public Player(string id = null, Dictionary<string, PlayerDataObject> data = null)
         {
             Id = id;
-            ConnectionInfo = connectionInfo;
             Data = data;
         }
 
         public string Id { get; set; }
-        public string ConnectionInfo { get; set; }
         public Dictionary<string, PlayerDataObject> Data { get; set; }
     }
 
     public class PlayerDataObject
     {
-        public enum VisibilityOptions { Public, Member, Private }
+        public enum VisibilityOptions { Member }
 
         public PlayerDataObject(VisibilityOptions visibility, string value = null)
         {
-            Visibility = visibility;
             Value = value;
         }
 
-        public VisibilityOptions Visibility { get; }
         public string Value { get; }
     }
 
     public class DataObject
     {
-        public enum VisibilityOptions { Public, Member, Private }
+        public enum VisibilityOptions { Public }
 
         public DataObject(VisibilityOptions visibility, string value = null)
         {
-            Visibility = visibility;
             Value = value;
         }
 
-        public VisibilityOptions Visibility { get; }
         public string Value { get; }
     }
 

@@ -38,7 +38,6 @@ namespace Unity.Services.Lobbies
                 Name = lobbyName,
                 MaxPlayers = maxPlayers,
                 IsPrivate = options?.IsPrivate ?? false,
-                HostId = AuthenticationService.Instance.PlayerId,
                 Data = options?.Data ?? new Dictionary<string, DataObject>()
             };
             if (options?.Player != null)
@@ -70,12 +69,6 @@ namespace Unity.Services.Lobbies
 
             lobby.Players.Add(options?.Player ?? new Player(id: AuthenticationService.Instance.PlayerId));
             return Task.FromResult(lobby);
-        }
-
-        public Task DeleteLobbyAsync(string lobbyId)
-        {
-            lobbies.RemoveAll(lobby => lobby.Id == lobbyId);
-            return Task.CompletedTask;
         }
 
         /// <summary>Stand-in only (for Engine.Reset in this assembly): forget every lobby.</summary>

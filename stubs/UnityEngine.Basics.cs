@@ -64,7 +64,6 @@ namespace UnityEngine
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
         public static int Max(int a, int b) => a > b ? a : b;
-        public static float Abs(float f) => Math.Abs(f);
         public static int Abs(int value) => Math.Abs(value);
         // Halves round to the even number.
         public static int RoundToInt(float f) => (int)Math.Round(f);
@@ -77,7 +76,6 @@ namespace UnityEngine
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0, 0);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
     }
 
     [Serializable]
@@ -89,7 +87,6 @@ namespace UnityEngine
         public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
 
     [Serializable]
@@ -106,7 +103,6 @@ namespace UnityEngine
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1, 1, 1, 1);
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
 
     public static class ColorUtility
@@ -130,15 +126,10 @@ namespace UnityEngine
     // In memory only; Engine.Reset clears it.
     public static class PlayerPrefs
     {
-        private static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        private static readonly Dictionary<string, string> values = new Dictionary<string, string>();
 
-        public static string GetString(string key) => GetString(key, "");
-        public static string GetString(string key, string defaultValue) => values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
+        public static string GetString(string key, string defaultValue) => values.TryGetValue(key, out string s) ? s : defaultValue;
         public static void SetString(string key, string value) => values[key] = value;
-        public static int GetInt(string key) => GetInt(key, 0);
-        public static int GetInt(string key, int defaultValue) => values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static void SetInt(string key, int value) => values[key] = value;
-        public static bool HasKey(string key) => values.ContainsKey(key);
         internal static void Clear() => values.Clear();
     }
 
@@ -148,9 +139,6 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        // The name given to the last LoadScene call (stand-in only).
-        public static string LastLoadedScene { get; internal set; }
-
         // Destroys the current scene's objects (not prefabs, not DontDestroyOnLoad ones) at once, then calls Engine.SceneLoader.
         public static void LoadScene(string sceneName) => Engine.LoadScene(sceneName);
     }

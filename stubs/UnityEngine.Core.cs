@@ -32,9 +32,8 @@ namespace UnityEngine
         public override int GetHashCode() => id;
         public override string ToString() => $"{name} ({GetType().Name})";
 
-        public static T Instantiate<T>(T original) where T : Object => Engine.Instantiate(original, null, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Instantiate(original, parent, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
+        public static GameObject Instantiate(GameObject original, Transform parent) => Engine.Instantiate(original, parent, null, null);
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation, Transform parent)
             => Engine.Instantiate(original, parent, position, rotation);
 
         public static void Destroy(Object obj) => Engine.QueueDestroy(obj);
@@ -55,19 +54,12 @@ namespace UnityEngine
 
     public class MonoBehaviour : Component
     {
-        internal bool enabledFlag = true, awoken, enableCalled, started;
+        internal bool awoken, enableCalled, started;
 
-        public bool enabled
-        {
-            get => enabledFlag;
-            set { if (enabledFlag == value) return; enabledFlag = value; Engine.Wake(new List<MonoBehaviour> { this }); }
-        }
-
-        internal bool ActiveAndEnabled => !destroyed && enabledFlag && go != null && go.activeInHierarchy;
+        internal bool ActiveAndEnabled => !destroyed && go != null && go.activeInHierarchy;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
-        public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
     }
 
     public sealed class GameObject : Object
@@ -130,7 +122,6 @@ namespace UnityEngine
         internal Transform() { }
 
         public Transform parent { get => parentTransform; set => SetParent(value); }
-        public Vector3 localPosition { get => localPos; set => localPos = value; }
         public Vector3 localScale { get => scale; set => scale = value; }
 
         public Vector3 position
@@ -140,7 +131,6 @@ namespace UnityEngine
         }
 
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         // The first direct child with that name, or null.
         public Transform Find(string n)
@@ -168,8 +158,6 @@ namespace UnityEngine
             get => new Vector2(localPos.x, localPos.y);
             set => localPos = new Vector3(value.x, value.y, localPos.z);
         }
-
-        public Vector2 sizeDelta { get; set; }
     }
 
     public class ScriptableObject : Object
@@ -197,16 +185,11 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : Attribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class SpaceAttribute : Attribute
-    {
-        public SpaceAttribute() { }
-        public SpaceAttribute(float height) { }
-    }
+    public class SpaceAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class CreateAssetMenuAttribute : Attribute
@@ -216,27 +199,18 @@ namespace UnityEngine
         public int order { get; set; }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public abstract class CustomYieldInstruction
-    {
-        public abstract bool keepWaiting { get; }
-    }
-
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         private readonly Task task;
 
         // Stand-in helper for other stubs: the operation is done when the task has completed.
         public AsyncOperation(Task task) { this.task = task; }
-
-        public bool isDone => task == null || task.IsCompleted;
 
         internal void WaitUntilDone()
         {
@@ -244,15 +218,14 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
         internal bool done, running;
         internal int resumeFrame;
         internal double resumeTime;
-        internal Coroutine waitingOn, nested;
-        internal CustomYieldInstruction custom;
+        internal Coroutine waitingOn;
         internal AsyncOperation operation;
         internal readonly List<Coroutine> waiters = new List<Coroutine>();
 

@@ -45,7 +45,6 @@ namespace UnityEngine
             Time.time = 0;
             Time.deltaTime = 0;
             SceneLoader = null;
-            SceneManager.LastLoadedScene = null;
             PlayerPrefs.Clear();
             Unity.Services.Lobbies.LobbyService.Instance.Clear();
             Unity.Services.Authentication.AuthenticationService.Instance.SignOut();
@@ -75,24 +74,6 @@ namespace UnityEngine
             }
             RunCoroutines();
             ApplyDestroys();
-        }
-
-        public static void RunFor(float seconds, float dt = 0.05f)
-        {
-            int frames = (int)Math.Ceiling(seconds / dt - 1e-6);
-            for (int i = 0; i < frames; i++) Frame(dt);
-        }
-
-        public static bool RunUntil(Func<bool> done, float maxSeconds, float dt = 0.05f)
-        {
-            double elapsed = 0;
-            while (true)
-            {
-                if (done()) return true;
-                if (elapsed >= maxSeconds - 1e-6) return false;
-                Frame(dt);
-                elapsed += dt;
-            }
         }
 
         // The object and everything under it becomes an asset: never woken, not found, not destroyed by scene loads.
@@ -264,7 +245,7 @@ namespace UnityEngine
                 {
                     if (mb.started || !mb.ActiveAndEnabled) continue;
                     mb.started = true;
-                    if (Call(mb, "Start") is IEnumerator routine) StartCoroutine(mb, routine);
+                    Call(mb, "Start");
                 }
             }
         }
@@ -310,33 +291,17 @@ namespace UnityEngine
             }
         }
 
+        // The game destroys only GameObjects.
         private static void DestroyNow(Object obj)
         {
-            if (obj.destroyed) return;
-            switch (obj)
+            if (obj.destroyed || !(obj is GameObject go)) return;
+            List<GameObject> tree = Subtree(go);
+            DestroyBehaviours(tree.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList());
+            go.transform.parentTransform?.children.Remove(go.transform);
+            foreach (GameObject g in tree)
             {
-                case GameObject go:
-                    List<GameObject> tree = Subtree(go);
-                    DestroyBehaviours(tree.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList());
-                    go.transform.parentTransform?.children.Remove(go.transform);
-                    foreach (GameObject g in tree)
-                    {
-                        g.destroyed = true;
-                        foreach (Component c in g.components) c.destroyed = true;
-                    }
-                    break;
-                case Transform _:
-                    Debug.LogError("Destroying the Transform component of a GameObject is not allowed.");
-                    break;
-                case Component component:
-                    if (component is MonoBehaviour mb) DestroyBehaviours(new List<MonoBehaviour> { mb });
-                    component.go.components.Remove(component);
-                    component.destroyed = true;
-                    break;
-                default:
-                    Call(obj, "OnDestroy");
-                    obj.destroyed = true;
-                    break;
+                g.destroyed = true;
+                foreach (Component c in g.components) c.destroyed = true;
             }
         }
 
@@ -347,7 +312,6 @@ namespace UnityEngine
                 if (!go.destroyed && go.transform.parentTransform == null && !go.prefab && !go.dontDestroyOnLoad) DestroyNow(go);
             }
             Prune();
-            SceneManager.LastLoadedScene = sceneName;
             SceneLoader?.Invoke(sceneName);
         }
 
@@ -359,7 +323,7 @@ namespace UnityEngine
         {
             if (routine == null || !Alive(owner))
             {
-                Debug.LogError($"Coroutine couldn't be started because the game object '{owner.name}' is inactive or the routine is null!");
+                Debug.LogError($"{owner.name}: no coroutine runs on a hidden or destroyed object.");
                 return null;
             }
             var c = new Coroutine { owner = owner, routine = routine };
@@ -372,7 +336,6 @@ namespace UnityEngine
         {
             if (c == null || c.done) return;
             c.done = true;
-            if (c.nested != null) StopCoroutine(c.nested);
             // Whoever waited on a stopped coroutine goes on at the next frame.
             foreach (Coroutine waiter in c.waiters)
             {
@@ -430,9 +393,7 @@ namespace UnityEngine
         {
             c.resumeFrame = frame + 1;
             c.resumeTime = 0;
-            c.custom = null;
             c.operation = null;
-            c.nested = null;
             switch (yielded)
             {
                 case WaitForSeconds wait:
@@ -440,16 +401,6 @@ namespace UnityEngine
                     break;
                 case Coroutine child:
                     if (!child.done) { c.waitingOn = child; child.waiters.Add(c); }
-                    break;
-                case CustomYieldInstruction custom:
-                    c.custom = custom;
-                    break;
-                case IEnumerator routine:
-                    var nested = new Coroutine { owner = c.owner, routine = routine };
-                    coroutines.Add(nested);
-                    c.nested = nested;
-                    Step(nested);
-                    if (!nested.done) { c.waitingOn = nested; nested.waiters.Add(c); }
                     break;
                 case AsyncOperation operation:
                     c.operation = operation;
@@ -466,7 +417,6 @@ namespace UnityEngine
                 if (c.waitingOn != null || frame < c.resumeFrame || now + 1e-6 < c.resumeTime) continue;
                 // Real I/O (a web request) is waited for here, so it is done within one frame of virtual time.
                 c.operation?.WaitUntilDone();
-                if (c.custom != null && c.custom.keepWaiting) continue;
                 Step(c);
             }
             coroutines.RemoveAll(c => c.done);
@@ -474,27 +424,9 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        internal static T Instantiate<T>(T original, Transform parent, Vector3? position, Quaternion? rotation) where T : Object
+        internal static GameObject Instantiate(GameObject source, Transform parent, Vector3? position, Quaternion? rotation)
         {
-            if (Object.IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
-            switch (original)
-            {
-                case GameObject go:
-                    return (T)(Object)CloneGameObject(go, parent, position, rotation, map);
-                case Component component:
-                    CloneGameObject(component.go, parent, position, rotation, map);
-                    return (T)map[component];
-                default:
-                    var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                    CopyFields(original, copy, map);
-                    copy.name = original.name + "(Clone)";
-                    return (T)copy;
-            }
-        }
-
-        private static GameObject CloneGameObject(GameObject source, Transform parent, Vector3? position, Quaternion? rotation, Dictionary<Object, Object> map)
-        {
             var pairs = new List<(Component, Component)>();
             GameObject root = CloneTree(source, map, pairs);
             root.name = source.name + "(Clone)";
@@ -519,7 +451,6 @@ namespace UnityEngine
             to.localPos = from.localPos;
             to.scale = from.scale;
             to.rot = from.rot;
-            to.sizeDelta = from.sizeDelta;
             map[source] = clone;
             map[from] = to;
             foreach (Component component in source.components)
@@ -527,7 +458,6 @@ namespace UnityEngine
                 if (component is Transform) continue;
                 var copy = (Component)Activator.CreateInstance(component.GetType(), true);
                 Attach(clone, copy);
-                if (component is MonoBehaviour mb) ((MonoBehaviour)copy).enabledFlag = mb.enabledFlag;
                 map[component] = copy;
                 pairs.Add((component, copy));
             }

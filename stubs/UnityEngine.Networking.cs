@@ -11,7 +11,7 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         private readonly string url, method, body, contentType;
@@ -32,7 +32,7 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
-        public UnityWebRequestAsyncOperation SendWebRequest() => new UnityWebRequestAsyncOperation(this, Task.Run(SendAsync));
+        public UnityWebRequestAsyncOperation SendWebRequest() => new UnityWebRequestAsyncOperation(Task.Run(SendAsync));
 
         private async Task SendAsync()
         {
@@ -69,9 +69,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; }
-
-        internal UnityWebRequestAsyncOperation(UnityWebRequest webRequest, Task task) : base(task) { this.webRequest = webRequest; }
+        internal UnityWebRequestAsyncOperation(Task task) : base(task) { }
     }
 
     public class DownloadHandler

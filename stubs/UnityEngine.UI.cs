@@ -9,7 +9,7 @@ namespace UnityEngine
     [Serializable]
     public class RectOffset
     {
-        public int left, right, top, bottom;
+        public int top;
     }
 }
 
