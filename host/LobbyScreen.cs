@@ -12,8 +12,6 @@ using UnityEngine.UI;
 
 public class LobbyScreen
 {
-    public LobbyUIManager UI;
-
     private readonly TextWriter output;
     private readonly TMP_InputField nameField;
     private readonly Button createButton;
@@ -29,21 +27,21 @@ public class LobbyScreen
         Engine.BeginScene();
         var canvas = SceneKit.Node("Canvas").transform;
 
-        UI = SceneKit.Add<LobbyUIManager>("LobbyUIManager", canvas);
-        var createPanel = SceneKit.Node("CreateLobbyPanel", UI.transform);
+        var ui = SceneKit.Add<LobbyUIManager>("LobbyUIManager", canvas);
+        var createPanel = SceneKit.Node("CreateLobbyPanel", ui.transform);
         nameField = SceneKit.Add<TMP_InputField>("Lobby name", createPanel.transform);
         createButton = SceneKit.Add<Button>("Create", createPanel.transform);
-        var lobbyPanel = SceneKit.Node("LobbyPanel", UI.transform);
+        var lobbyPanel = SceneKit.Node("LobbyPanel", ui.transform);
         var players = SceneKit.Node("Players", lobbyPanel.transform).transform;
-        SceneKit.Set(UI, "lobbyNameInputField", nameField);
-        SceneKit.Set(UI, "createLobbyButton", createButton);
-        SceneKit.Set(UI, "lobbyNameView", SceneKit.Text("LobbyName", lobbyPanel.transform));
-        SceneKit.Set(UI, "playerCountText", SceneKit.Text("PlayerCount", lobbyPanel.transform));
-        SceneKit.Set(UI, "lobbyJoinCodeText", SceneKit.Text("JoinCode", lobbyPanel.transform));
-        SceneKit.Set(UI, "createLobbyPannel", createPanel);
-        SceneKit.Set(UI, "lobbyPanel", lobbyPanel);
-        SceneKit.Set(UI, "lobbySingleTemplate", SceneKit.Text("PlayerTemplate", players).transform);
-        SceneKit.Set(UI, "container", players);
+        SceneKit.Set(ui, "lobbyNameInputField", nameField);
+        SceneKit.Set(ui, "createLobbyButton", createButton);
+        SceneKit.Set(ui, "lobbyNameView", SceneKit.Text("LobbyName", lobbyPanel.transform));
+        SceneKit.Set(ui, "playerCountText", SceneKit.Text("PlayerCount", lobbyPanel.transform));
+        SceneKit.Set(ui, "lobbyJoinCodeText", SceneKit.Text("JoinCode", lobbyPanel.transform));
+        SceneKit.Set(ui, "createLobbyPannel", createPanel);
+        SceneKit.Set(ui, "lobbyPanel", lobbyPanel);
+        SceneKit.Set(ui, "lobbySingleTemplate", SceneKit.Text("PlayerTemplate", players).transform);
+        SceneKit.Set(ui, "container", players);
 
         multiplayerUI = SceneKit.Add<Multiplayer_UI>("Multiplayer_UI", canvas);
         multiplayerUI.publicLobbyContainer = SceneKit.Node("PublicLobbies", multiplayerUI.transform).transform;
@@ -138,7 +136,6 @@ public class LobbyScreen
         }
         Engine.Frame();
         Print();
-        if (word == "create") PrintLobbyService();
     }
 
     private bool Click(Button button, System.Action persistentCall = null)
@@ -170,8 +167,6 @@ public class LobbyScreen
         output.WriteLine("  Public lobbies:");
         List<Transform> entries = Entries();
         for (int i = 0; i < entries.Count; i++) output.WriteLine($"    {i + 1}. {Texts(entries[i])}");
-        if (DataManager.Instance.LobbyName != null)
-            output.WriteLine($"  DataManager: lobby \"{DataManager.Instance.LobbyName}\", buy-in {DataManager.Instance.BuyInPrice}");
     }
 
     // What the player sees under a node: texts, input fields "as typed" and [buttons], active ones only.
@@ -187,17 +182,5 @@ public class LobbyScreen
             else if (child.childCount > 0) parts.Add(Texts(child));
         }
         return string.Join(" | ", parts.Where(p => p != ""));
-    }
-
-    private void PrintLobbyService()
-    {
-        Lobby joined = MultiplayerManager.Instance.joinedLobby;
-        output.WriteLine("  Lobby service:");
-        foreach (Lobby lobby in LobbyService.Instance.QueryLobbiesAsync().Result.Results)
-        {
-            string names = string.Join(", ", lobby.Players.Select(p => p.Data["PlayerName"].Value));
-            string mine = joined != null && joined.Id == lobby.Id ? "  <- this device's lobby (MultiplayerManager.joinedLobby)" : "";
-            output.WriteLine($"    {lobby.Name} (code {lobby.LobbyCode}, stake {lobby.Data["Stake"].Value}) {lobby.Players.Count}/{lobby.MaxPlayers}: {names}{mine}");
-        }
     }
 }

@@ -26,7 +26,7 @@ public class OnlineGame : IDisposable
     private readonly TextReader input;
     private readonly TextWriter output;
 
-    public OnlineGame(TextReader input, TextWriter output, GameManager.GameMode gameMode, int players, int stake = 500)
+    public OnlineGame(TextReader input, TextWriter output, GameManager.GameMode gameMode, int players)
     {
         this.input = input;
         this.output = output;
@@ -35,11 +35,11 @@ public class OnlineGame : IDisposable
         // The lobby scene: a lobby name typed, Create clicked.
         var lobbyScreen = new LobbyScreen(output);
         PlayerPrefs.SetString("ApiBaseUrl", Server.Url);
-        DataManager.Instance.BuyInPrice = stake;
         lobbyScreen.Command("signin");
         lobbyScreen.Command("name Friday table");
         lobbyScreen.Command("create");
         Lobby lobby = MultiplayerManager.Instance.joinedLobby;
+        string stake = lobby.Data["Stake"].Value;
         Server.PlayerIds[lobby.Players[0].Data["PlayerName"].Value] = 1;
 
         // The host starts the session; the other devices join the lobby and connect.
@@ -52,7 +52,7 @@ public class OnlineGame : IDisposable
                 Player = new Unity.Services.Lobbies.Models.Player($"friend-{i}", new Dictionary<string, PlayerDataObject>
                 {
                     ["PlayerName"] = new PlayerDataObject(PlayerDataObject.VisibilityOptions.Member, name),
-                    ["PlayerMoney"] = new PlayerDataObject(PlayerDataObject.VisibilityOptions.Member, stake.ToString()),
+                    ["PlayerMoney"] = new PlayerDataObject(PlayerDataObject.VisibilityOptions.Member, stake),
                     ["PlayerAvatar"] = new PlayerDataObject(PlayerDataObject.VisibilityOptions.Member, i.ToString()),
                 }),
             }).Wait();
@@ -104,9 +104,6 @@ public class OnlineGame : IDisposable
         SceneKit.Add<MoneyTransactionsManager>("MoneyTransactionsManager");
         Engine.EndScene();
     }
-
-    /// <summary>The seats' chips plus the pot: what the table holds.</summary>
-    public int TableChips() => Mode.AllPlayers.Sum(p => p.GetPlayerMoney()) + Mode.GetPotAmount();
 
     /// <summary>Runs frames until the reward is recorded or the scene changes; returns the ultimate winner's line or the scene asked for.</summary>
     public string Run(float maxSeconds = 3600f, Action eachFrame = null)

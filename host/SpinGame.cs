@@ -71,9 +71,6 @@ public class SpinGame
         Engine.EndScene();
     }
 
-    /// <summary>The seats' chips plus the pot: what the table holds.</summary>
-    public int TableChips() => Mode.AllPlayers.Sum(p => p.GetPlayerMoney()) + Mode.GetPotAmount();
-
     /// <summary>Runs frames until the game ends or the scene changes; returns the result or the scene asked for.</summary>
     public string Run(float maxSeconds = 36000f, Action eachFrame = null)
     {

@@ -25,7 +25,7 @@ public class OnlineTests
             if (winner != null || game.Mode.WinnerCardUI.text == "") return;
             winner = game.Mode.WinnerCardUI.text.Replace(" is the winner!", "").Trim();
             money = game.Mode.AllPlayers.Select(p => p.GetPlayerMoney()).ToArray();
-            chips = game.TableChips();
+            chips = money.Sum() + game.Mode.GetPotAmount();
             pot = game.Mode.PotUI.text;
             board = game.Mode.communityCards.Count;
         });

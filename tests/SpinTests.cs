@@ -28,7 +28,7 @@ public class SpinTests
     public void NoInputEndsInYouLostWithChipsKept()
     {
         var game = Game(_ => null);
-        Assert.Equal("You Lost!", game.Run(5000, () => Assert.Equal(900, game.TableChips())));
+        Assert.Equal("You Lost!", game.Run(5000, () => Assert.Equal(900, game.Mode.AllPlayers.Sum(p => p.GetPlayerMoney()) + game.Mode.GetPotAmount())));
     }
 
     [Theory] // J2
