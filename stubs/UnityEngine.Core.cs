@@ -36,7 +36,7 @@ namespace UnityEngine
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation, Transform parent)
             => Engine.Instantiate(original, parent, position, rotation);
 
-        public static void Destroy(Object obj) => Engine.QueueDestroy(obj);
+        public static void Destroy(GameObject obj) => Engine.QueueDestroy(obj);
         public static void DontDestroyOnLoad(Object target) => Engine.DontDestroyOnLoad(target);
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjectsOfType<T>();
     }

@@ -17,7 +17,7 @@ namespace UnityEngine
         private const BindingFlags InstanceMembers = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         private static readonly List<GameObject> objects = new List<GameObject>();
         private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
-        private static readonly List<Object> pendingDestroy = new List<Object>();
+        private static readonly List<GameObject> pendingDestroy = new List<GameObject>();
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         private static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -252,7 +252,7 @@ namespace UnityEngine
 
         // ---- destroy ----
 
-        internal static void QueueDestroy(Object obj)
+        internal static void QueueDestroy(GameObject obj)
         {
             if (ReferenceEquals(obj, null) || obj.destroyed || pendingDestroy.Contains(obj)) return;
             pendingDestroy.Add(obj);
@@ -262,9 +262,9 @@ namespace UnityEngine
         {
             while (pendingDestroy.Count > 0)
             {
-                Object[] batch = pendingDestroy.ToArray();
+                GameObject[] batch = pendingDestroy.ToArray();
                 pendingDestroy.Clear();
-                foreach (Object obj in batch) DestroyNow(obj);
+                foreach (GameObject go in batch) DestroyNow(go);
             }
             Prune();
         }
@@ -291,10 +291,9 @@ namespace UnityEngine
             }
         }
 
-        // The game destroys only GameObjects.
-        private static void DestroyNow(Object obj)
+        private static void DestroyNow(GameObject go)
         {
-            if (obj.destroyed || !(obj is GameObject go)) return;
+            if (go.destroyed) return;
             List<GameObject> tree = Subtree(go);
             DestroyBehaviours(tree.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList());
             go.transform.parentTransform?.children.Remove(go.transform);
