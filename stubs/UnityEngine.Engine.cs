@@ -473,8 +473,7 @@ namespace UnityEngine
         // not [NonSerialized], of a serializable type. Other fields keep what the constructor made.
         private static void CopyFields(object from, object to, Dictionary<Object, Object> map)
         {
-            for (Type t = from.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component)
-                 && t != typeof(ScriptableObject) && t != typeof(Object); t = t.BaseType)
+            for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(InstanceMembers))
                 {
