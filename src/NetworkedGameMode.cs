@@ -731,7 +731,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
             isWinnerDetermined.Value = true;
             int potAmount = PotAmount.Value;
             var potDictionary = PlayerActions.Instance.sidePots;
-            int sidePotAmount = potDictionary.Keys.Sum();
+            int sidePotAmount = potDictionary.Sum(pot => pot.Key);
             int remainingPot = potAmount - sidePotAmount;
             List<PlayerCore> eligiblePlayers = GetActivePlayers();
 

@@ -10,8 +10,9 @@ public class PlayerActions : MonoBehaviour
 {
     public static PlayerActions Instance { get; private set; }
 
-    // Side pot amount -> seats that may win it. Emptied at the start of a hand, kept across its streets.
-    public Dictionary<int, List<PlayerCore>> sidePots = new Dictionary<int, List<PlayerCore>>();
+    // Side pot amount -> seats that may win it, one entry a pot (two pots may hold the same amount).
+    // Emptied at the start of a hand, kept across its streets.
+    public List<KeyValuePair<int, List<PlayerCore>>> sidePots = new List<KeyValuePair<int, List<PlayerCore>>>();
     // What each seat put in on the earlier streets of this hand.
     private readonly Dictionary<PlayerCore, int> earlierBets = new Dictionary<PlayerCore, int>();
 
@@ -210,7 +211,7 @@ public class PlayerActions : MonoBehaviour
             int amount = bettors.Sum(p => Mathf.Clamp(HandBet(p), caps[i], top) - caps[i]);
             if (amount > 0)
             {
-                sidePots[amount] = contributors;
+                sidePots.Add(new KeyValuePair<int, List<PlayerCore>>(amount, contributors));
             }
         }
     }

@@ -77,8 +77,26 @@ public class OnlineTests
             actions.Raise(b, 50);
             actions.Call(c);
         }
-        Assert.Equal(new[] { 200 }, actions.sidePots.Keys);
-        Assert.Equal(new[] { b, c }, actions.sidePots[200]);
+        Assert.Equal(new[] { 200 }, actions.sidePots.Select(pot => pot.Key));
+        Assert.Equal(new[] { b, c }, actions.sidePots[0].Value);
+    }
+
+    [Fact] // J9
+    public void TwoSidePotsOfTheSameSizeAreBothKept()
+    {
+        using var game = Game("", 4);
+        game.Run(3);
+        var actions = PlayerActions.Instance;
+        PlayerCore a = game.Mode.AllPlayers[0], b = game.Mode.AllPlayers[1], c = game.Mode.AllPlayers[2], d = game.Mode.AllPlayers[3];
+        a.SetPlayerMoney(100);
+        b.SetPlayerMoney(150);
+        actions.All_In(a);
+        actions.All_In(b);
+        actions.Raise(c, 75);
+        actions.Call(d);
+        Assert.Equal(new[] { 150, 150 }, actions.sidePots.Select(pot => pot.Key));
+        Assert.Equal(new[] { b, c, d }, actions.sidePots[0].Value);
+        Assert.Equal(new[] { c, d }, actions.sidePots[1].Value);
     }
 
     [Fact] // J11
