@@ -1189,11 +1189,11 @@ public partial class NetworkedGameMode : NetworkBehaviour
         AllPlayers[dealerIndex.Value].isDealer = true;
 
         
-        smallBlindIndex.Value = AllPlayers.IndexOf(GetNextActivePlayerAfterIndex(dealerIndex.Value - 1));
+        smallBlindIndex.Value = AllPlayers.IndexOf(GetNextActivePlayerAfterIndex(dealerIndex.Value));
         AllPlayers[smallBlindIndex.Value].isSmallBlind = true;
 
 
-        bigBlindIndex.Value = AllPlayers.IndexOf(GetNextActivePlayerAfterIndex(dealerIndex.Value - 2)); 
+        bigBlindIndex.Value = AllPlayers.IndexOf(GetNextActivePlayerAfterIndex(smallBlindIndex.Value)); 
         AllPlayers[bigBlindIndex.Value].isBigBlind = true;
 
 

@@ -35,6 +35,24 @@ public class OnlineTests
         Assert.Equal(game.Mode.AllPlayers.Select(p => p.GetPlayerName() == winner ? 520 : 480), money);
     }
 
+    [Fact] // J9
+    public void ThreeSeatsHoldOneRoleEachAndAFoldThatEndsTheStreetLeavesTwoAtTheShowdown()
+    {
+        // Preflop the last seat to act folds; the other two check the hand down.
+        using var game = Game(string.Join("\n", new[] { "bet", "call", "fold" }.Concat(Enumerable.Repeat("check", 6))), 3);
+        bool[] oneRoleEach = null;
+        int atShowdown = 0;
+        game.Run(120, () =>
+        {
+            oneRoleEach ??= game.ActionUI.actionScreen.activeSelf ? game.Mode.AllPlayers.Select(p => new[] { p.isDealer, p.isSmallBlind, p.isBigBlind }.Count(role => role) == 1).ToArray() : null;
+            if (game.Mode.WinnerCardUI.text == "") return;
+            atShowdown = game.Mode.AllPlayers.Count(p => !p.GetFoldStatus());
+            game.LoadedScene = "stop";
+        });
+        Assert.Equal(new[] { true, true, true }, oneRoleEach);
+        Assert.Equal(2, atShowdown);
+    }
+
     [Fact] // J10
     public void UltimateWinnersRewardReachesTheServerAndAnUnknownNameIsOnlyLogged()
     {
