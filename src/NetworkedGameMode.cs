@@ -235,7 +235,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
                 Multiplayer_UIManager.Instance.BaseLogic.UpdateUI();
                 float elapsedTime = 0f;
 
-                while (waitingForPlayerAction.Value && elapsedTime < decisionTime)
+                while (waitingForPlayerAction.Value && elapsedTime < decisionTime && !player.isAI)
                 {
                     elapsedTime += Time.deltaTime;
                     float fillAmount = Mathf.Clamp01(1f - (elapsedTime / decisionTime));
@@ -246,7 +246,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
                     yield return null;
                 }
 
-                if (waitingForPlayerAction.Value)
+                if (waitingForPlayerAction.Value && !player.isAI)
                 {
                     Auto_Fold_ServerRpc();
                 }
