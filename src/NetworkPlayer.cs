@@ -82,45 +82,52 @@ public class NetworkPlayer : NetworkBehaviour
 
     // Player money handling
     [ServerRpc(RequireOwnership = false)]
-    public void SetPlayerMoneyServerRpc(int newValue)
+    public void SetPlayerMoneyServerRpc(int newValue, ServerRpcParams rpcParams = default)
     {
+        if (rpcParams.Receive.SenderClientId != NetworkManager.ServerClientId) return; // only the server's game moves chips; a call from a client changes nothing
         playerMoney.Value = newValue;
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void IncreasePlayerMoneyServerRpc(int value)
+    public void IncreasePlayerMoneyServerRpc(int value, ServerRpcParams rpcParams = default)
     {
+        if (rpcParams.Receive.SenderClientId != NetworkManager.ServerClientId) return;
         playerMoney.Value += value;
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void DecreasePlayerMoneyServerRpc(int value)
+    public void DecreasePlayerMoneyServerRpc(int value, ServerRpcParams rpcParams = default)
     {
+        if (rpcParams.Receive.SenderClientId != NetworkManager.ServerClientId) return;
         playerMoney.Value -= value;
     }
 
     // Player bet handling
     [ServerRpc(RequireOwnership = false)]
-    public void SetPlayerBetServerRpc(int newBet)
+    public void SetPlayerBetServerRpc(int newBet, ServerRpcParams rpcParams = default)
     {
+        if (rpcParams.Receive.SenderClientId != NetworkManager.ServerClientId) return;
         currentBet.Value = newBet;
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void IncreasePlayerBetServerRpc(int value)
+    public void IncreasePlayerBetServerRpc(int value, ServerRpcParams rpcParams = default)
     {
+        if (rpcParams.Receive.SenderClientId != NetworkManager.ServerClientId) return;
         currentBet.Value += value;
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void DecreasePlayerBetServerRpc(int value)
+    public void DecreasePlayerBetServerRpc(int value, ServerRpcParams rpcParams = default)
     {
+        if (rpcParams.Receive.SenderClientId != NetworkManager.ServerClientId) return;
         currentBet.Value -= value;
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void PostBlindServerRpc(int blindAmount)
+    public void PostBlindServerRpc(int blindAmount, ServerRpcParams rpcParams = default)
     {
+        if (rpcParams.Receive.SenderClientId != NetworkManager.ServerClientId) return;
         // Ensure the blind is only posted once
         if (hasPostedBlind) return;
         hasPostedBlind = true;

@@ -1,5 +1,5 @@
 // Stand-in for Unity Netcode for GameObjects (Unity.Netcode) and the Unity.Collections types the game uses,
-// written from the game's callers. One process plays the host and all of its clients: RPCs are plain calls.
+// written from the game's callers. One process plays the host and all of its clients: RPCs are plain calls, each sent by the host (the server).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,6 +33,8 @@ namespace Unity.Netcode
 
     public struct ClientRpcSendParams { public IReadOnlyList<ulong> TargetClientIds; }
     public struct ClientRpcParams { public ClientRpcSendParams Send; }
+    public struct ServerRpcReceiveParams { public ulong SenderClientId; }
+    public struct ServerRpcParams { public ServerRpcReceiveParams Receive; }
 
     public enum NetworkVariableReadPermission { Everyone }
     public enum NetworkVariableWritePermission { Server }
@@ -67,6 +69,7 @@ namespace Unity.Netcode
         public static NetworkManager Singleton { get; private set; }
         public bool IsServer { get; private set; }
         public bool IsListening { get; private set; }
+        public const ulong ServerClientId = 0;
         public ulong LocalClientId => 0;
         public IReadOnlyList<ulong> ConnectedClientsIds => connectedClients;
         private readonly List<ulong> connectedClients = new List<ulong>();
