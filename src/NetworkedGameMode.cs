@@ -90,7 +90,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
         PotAmount.OnValueChanged += MultiplayerManager.Instance.OnPotAmountChanged;
     }
 
-    public override void OnDestroy()
+    private void OnDisable()
     {
         PotAmount.OnValueChanged -= MultiplayerManager.Instance.OnPotAmountChanged;
     }
