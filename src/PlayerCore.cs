@@ -677,8 +677,8 @@ public class PlayerCore : MonoBehaviour
             {
                 int raiseAmount = CalculateRaiseAmount(parameters.AggressionFactor);
 
-                // If raise amount reaches the current bet, call instead
-                if (raiseAmount >= GameManager.Instance.GetCurrentHighestBet())
+                // If the raise amount does not exceed the current bet, call instead
+                if (raiseAmount <= GameManager.Instance.GetCurrentHighestBet())
                 {
                     PlayerActions.Instance.Call(this);
                 }
@@ -731,7 +731,7 @@ public class PlayerCore : MonoBehaviour
             if (GetPlayerStrength() > ranges.RaiseThreshold || shouldBluff)
             {
                 int raiseAmount = CalculateRaiseAmount(parameters.AggressionFactor);
-                if (raiseAmount >= GameManager.Instance.GetCurrentHighestBet())
+                if (raiseAmount <= GameManager.Instance.GetCurrentHighestBet())
                 {
                     PlayerActions.Instance.Call(this);
                 }
@@ -758,7 +758,7 @@ public class PlayerCore : MonoBehaviour
             if (equity > ranges.ThreeBetThreshold || shouldBluff)
             {
                 int raiseAmount = CalculateRaiseAmount(parameters.AggressionFactor);
-                if (raiseAmount >= GameManager.Instance.GetCurrentHighestBet())
+                if (raiseAmount <= GameManager.Instance.GetCurrentHighestBet())
                 {
                     PlayerActions.Instance.Call(this);
                 }
@@ -808,7 +808,7 @@ public class PlayerCore : MonoBehaviour
             else if (equity > ranges.ThreeBetThreshold || shouldBluff)
             {
                 int raiseAmount = CalculateRaiseAmount(parameters.AggressionFactor);
-                if (raiseAmount >= GameManager.Instance.GetCurrentHighestBet())
+                if (raiseAmount <= GameManager.Instance.GetCurrentHighestBet())
                 {
                     PlayerActions.Instance.Call(this);
                 }

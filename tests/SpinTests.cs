@@ -24,6 +24,9 @@ public class SpinTests
 
     static PlayerCore Human(SpinGame game) => game.Mode.AllPlayers.First(p => !p.isAI);
 
+    // Checks or calls, and folds a bet that would take all the human's chips.
+    static string Stay(SpinGame game) => game.Mode.currentHighestBet == 0 ? "check" : Human(game).CallButton_Eligible() ? "call" : "fold";
+
     [Fact] // J1
     public void NoInputEndsInYouLostWithChipsKept()
     {
@@ -65,9 +68,9 @@ public class SpinTests
         PlayerCore[] acted = null;
         var game = Game(g =>
         {
-            if (g.Mode.PlayedPlayers.Count == 0) return g.Mode.currentHighestBet == 0 ? "check" : "call";
+            if (g.Mode.PlayedPlayers.Count == 0 || !Human(g).RaiseButton_Eligible()) return Stay(g);
             acted = g.Mode.PlayedPlayers.ToArray();
-            return "pot";
+            return "min";
         });
         game.Run(600, () => { if (acted != null) game.LoadedScene = "stop"; });
         Assert.Equal(new[] { Human(game) }, game.Mode.PlayedPlayers);
@@ -78,15 +81,18 @@ public class SpinTests
     public void AiSeatsDecideAndTheHumanSeesItsHand()
     {
         string description = null, expected = null;
+        bool aiRaised = false;
         var game = Game(g =>
         {
-            if (g.Mode.communityCards.Count == 0) return "check";
+            aiRaised |= g.Mode.AllPlayers.Any(p => p.isAI && p.ActionText.text == "Raise");
+            if (g.Mode.communityCards.Count == 0) return Stay(g);
             description = g.Mode.handDescriptionUI.text;
             expected = PokerHandEvaluator.GetHandStrength(Human(g).hand.Concat(g.Mode.communityCards).ToList()).handType;
             return "leave";
         });
         game.Run(600);
         Assert.Equal(expected, description);
+        Assert.True(aiRaised);
         Assert.DoesNotContain(Debug.Lines, l => l.StartsWith("[warning]"));
         Assert.True(AdvancedPokerHandEvaluator.Instance.GetDetailedEquityFromChart("AA") > AdvancedPokerHandEvaluator.Instance.GetDetailedEquityFromChart("72o"));
     }
