@@ -820,10 +820,9 @@ public class BaseGameMode : MonoBehaviour
             playerHand.AddRange(communityCards);
             var (bestHand, baseScore) = PokerHandEvaluator.GetHandStrength(playerHand);
             float handWeight = CalculateHandWeight(playerHand);
-            // Adding raw card values to the evaluator score breaks ties by card total; if the
-            // evaluator's category steps are smaller than a card-value difference, a lower
-            // category can win.
-            float playerScore = baseScore + handWeight;
+            // The evaluator's score already ranks the best five cards; adding the card total of all
+            // seven would let unused cards decide, so equal hands split and the better hand wins.
+            float playerScore = baseScore;
 
             playerScores[player] = playerScore;
 
@@ -904,7 +903,7 @@ public class BaseGameMode : MonoBehaviour
             playerHand.AddRange(communityCards);
             float baseScore = PokerHandEvaluator.GetHandStrength(playerHand).Item2;
             float handWeight = CalculateHandWeight(playerHand);
-            float playerScore = baseScore + handWeight;
+            float playerScore = baseScore;
 
             playerScores[player] = playerScore;
 

@@ -855,7 +855,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
             var (handDescription, handValue) = PokerHandEvaluator.GetHandStrength(fullHand);
             float handWeight = CalculateHandWeight(fullHand);
 
-            float totalScore = handValue + handWeight;
+            float totalScore = handValue;
 
             playerScores[player] = totalScore;
             player.networkPlayer.playerHandDescription = handDescription;

@@ -11,9 +11,8 @@ public static class PokerHandEvaluator
 
     /// <summary>
     /// Best hand of 0 to 7 cards. The score is the category index * 1000 plus a fraction in [0, 1)
-    /// ordering the ranks that make the best five cards, so card totals (at most ~95) added by the
-    /// winner scoring never lift a hand over a better category. The fractions are kept coarse enough
-    /// to stay distinct in a float.
+    /// ordering the ranks that make the best five cards, so equal hands score the same and the
+    /// winner scoring compares it alone. The fractions are kept coarse enough to stay distinct in a float.
     /// </summary>
     public static (string handType, float score) GetHandStrength(List<Card> cards)
     {

@@ -30,9 +30,7 @@ public class CardTests
     static List<Card> Hand(string cards) =>
         cards.Split(' ').Select(n => Cards().First(c => c.GetFullPokerNotation() == n)).ToList();
 
-    // Scored as BaseGameMode.DetermineWinnerForMainPot does.
-    static float Showdown(string cards) =>
-        PokerHandEvaluator.GetHandStrength(Hand(cards)).score + Hand(cards).Sum(c => c.Value);
+    static float Showdown(string cards) => PokerHandEvaluator.GetHandStrength(Hand(cards)).score;
 
     [Fact] // J12
     public void SerializedHandIsDealtBack()

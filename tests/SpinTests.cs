@@ -97,6 +97,23 @@ public class SpinTests
         Assert.True(AdvancedPokerHandEvaluator.Instance.GetDetailedEquityFromChart("AA") > AdvancedPokerHandEvaluator.Instance.GetDetailedEquityFromChart("72o"));
     }
 
+    [Fact] // J1
+    public void ShowdownPaysTheBetterHandNotTheHigherCardTotal()
+    {
+        var game = Game(_ => null);
+        game.Run(3, () => { });
+        Card card(Rank rank, Suit suit) => CardDatabase.GetCard(new CardData(suit, rank));
+        game.Mode.communityCards = new() { card(Rank.King, Suit.Diamonds), card(Rank.Queen, Suit.Clubs), card(Rank.Nine, Suit.Diamonds), card(Rank.Seven, Suit.Clubs), card(Rank.Two, Suit.Spades) };
+        PlayerCore nines = game.Mode.ActivePlayers[0], sevens = game.Mode.ActivePlayers[1];
+        nines.hand = new() { card(Rank.Nine, Suit.Spades), card(Rank.Three, Suit.Clubs) };
+        sevens.hand = new() { card(Rank.Seven, Suit.Hearts), card(Rank.Ace, Suit.Hearts) };
+        game.Mode.ActivePlayers[2].hand = new() { card(Rank.Four, Suit.Clubs), card(Rank.Five, Suit.Hearts) };
+        int pot = game.Mode.GetPotAmount(), ninesMoney = nines.GetPlayerMoney(), sevensMoney = sevens.GetPlayerMoney();
+        game.Mode.DetermineWinner();
+        Assert.Equal(ninesMoney + pot, nines.GetPlayerMoney());
+        Assert.Equal(sevensMoney, sevens.GetPlayerMoney());
+    }
+
     [Fact] // J5
     public void EveryoneFoldingToOneSeatPaysItThePot()
     {
