@@ -142,7 +142,7 @@ public class BaseGameMode : MonoBehaviour
 
         // Assign money and sprite
         playerCore.normalPlayer.playerMoney = 300;
-        playerCore.normalPlayer.playerImageIndex = AssignRandomSpriteIndex(playerCore.playerSprites);
+        playerCore.normalPlayer.playerImageIndex = AssignRandomSpriteIndex(new List<Sprite>(playerCore.playerSprites));
         player.name = playerCore.normalPlayer.playerName; // Set player name in hierarchy
         // Finalize setup
 

@@ -265,7 +265,7 @@ public class PlayerCore : MonoBehaviour
         // agree with the sprite shown.
         if (index < 0 || index >= playerSprites.Count)
         {
-            index = BaseGameMode.AssignRandomSpriteIndex(playerSprites);
+            index = BaseGameMode.AssignRandomSpriteIndex(new List<Sprite>(playerSprites));
             if (activeMode == PlayingMode.Normal)
             {
                 normalPlayer.playerImageIndex = index;
@@ -282,7 +282,7 @@ public class PlayerCore : MonoBehaviour
         {
             if (index < 0 || index >= playerSprites.Count)
             {
-                index = BaseGameMode.AssignRandomSpriteIndex(playerSprites);
+                index = BaseGameMode.AssignRandomSpriteIndex(new List<Sprite>(playerSprites));
             }
         } while (index < 0 || index >= playerSprites.Count);
 

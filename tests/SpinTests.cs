@@ -32,6 +32,8 @@ public class SpinTests
     {
         var game = Game(_ => null);
         Assert.Equal("You Lost!", game.Run(5000, () => Assert.Equal(900, game.Mode.AllPlayers.Sum(p => p.GetPlayerMoney()) + game.Mode.GetPotAmount())));
+        // Each seat shows the avatar its image index names.
+        Assert.All(game.Mode.AllPlayers, p => Assert.Equal($"Avatar_{p.normalPlayer.playerImageIndex}", p.playerImageUI.sprite.name));
     }
 
     [Theory] // J2
