@@ -86,7 +86,7 @@ public class SpinTests
         bool aiRaised = false;
         var game = Game(g =>
         {
-            aiRaised |= g.Mode.AllPlayers.Any(p => p.isAI && p.ActionText.text == "Raise");
+            aiRaised |= g.Mode.currentHighestBet > 0; // the human only checks or calls here
             if (g.Mode.communityCards.Count == 0) return Stay(g);
             description = g.Mode.handDescriptionUI.text;
             expected = PokerHandEvaluator.GetHandStrength(Human(g).hand.Concat(g.Mode.communityCards).ToList()).handType;
