@@ -70,8 +70,8 @@ public class Deck : MonoBehaviour
             throw new ArgumentException($"The cards {card1} and {card2} do not match the suited/off-suited condition '{suitedFlag}'.");
         }
 
-        // Ensure cards are in the deck
-        if (!shuffledDeck.Contains(card1) || !shuffledDeck.Contains(card2))
+        // Ensure two different cards are in the deck
+        if (!shuffledDeck.Contains(card1) || !shuffledDeck.Contains(card2) || card1 == card2)
         {
             throw new InvalidOperationException("One or both of the specified cards are not in the deck.");
         }

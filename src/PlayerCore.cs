@@ -202,7 +202,7 @@ public class PlayerCore : MonoBehaviour
     }
 
     /// <summary>
-    /// Subscription depends on activeMode at enable time; OnDestroy must unsubscribe from the same
+    /// Subscription depends on activeMode at enable time; OnDisable must unsubscribe from the same
     /// event, so changing activeMode in between leaves a handler attached to the other event.
     /// </summary>
     private void OnEnable()
@@ -216,7 +216,7 @@ public class PlayerCore : MonoBehaviour
             NetworkedGameMode.OnNetworkCommunityCardDealt += AcknowledgeCommunityCard;
         }
     }
-    private void OnDestroy()
+    private void OnDisable()
     {
         if (activeMode == PlayingMode.Normal)
         {
@@ -1034,12 +1034,12 @@ public class PlayerCore : MonoBehaviour
         progressBarImage.fillAmount = 0;
     }
     /// <summary>
-    /// Checking is allowed only when no one at the table has bet, so a big blind whose bet matches
-    /// the table bet cannot check.
+    /// Checking is allowed when the seat owes nothing: no one has bet, or its own bet already
+    /// matches the highest bet (the big blind's option).
     /// </summary>
     public bool CheckButton_Eligible()
     {
-        if (GameManager.Instance.GetCurrentHighestBet() == 0)
+        if (GameManager.Instance.GetCurrentHighestBet() == GetCurrentBet())
         { 
             return true;
         }
