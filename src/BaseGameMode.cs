@@ -179,8 +179,8 @@ public class BaseGameMode : MonoBehaviour
 
     public IEnumerator StartNextPhase()
     {
-        // Guards against re-entry while cards are being animated; the flag is cleared only after
-        // StartRound, and the River branch exits without clearing it.
+        // Guards against re-entry while cards are being animated; the flag is cleared after
+        // StartRound, or before the River branch ends the hand.
         if (isDealingCards) yield break; // Prevent overlapping calls
         isDealingCards = true;
 
@@ -201,6 +201,7 @@ public class BaseGameMode : MonoBehaviour
             case GamePhase.River:
                 // The River case ends the hand instead of dealing, so no fifth phase change
                 // follows.
+                isDealingCards = false;
                 DetermineWinner();
                 yield break;
         }
