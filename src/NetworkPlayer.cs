@@ -240,8 +240,9 @@ public class NetworkPlayer : NetworkBehaviour
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void SetNetworkPlayerDataServerRpc(FixedString32Bytes parsedPlayerName, int parsedPlayerMoney, int selectedImageIndex, FixedString32Bytes parsedPlayerID)
+    public void SetNetworkPlayerDataServerRpc(FixedString32Bytes parsedPlayerName, int parsedPlayerMoney, int selectedImageIndex, FixedString32Bytes parsedPlayerID, ServerRpcParams rpcParams = default)
     {
+        if (rpcParams.Receive.SenderClientId != NetworkManager.ServerClientId) return; // the server sets the same data from its own lobby map
         playerName.Value = parsedPlayerName;
         playerMoney.Value = parsedPlayerMoney;
         playerID.Value = parsedPlayerID;
