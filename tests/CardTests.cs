@@ -32,7 +32,7 @@ public class CardTests
 
     static float Showdown(string cards) => PokerHandEvaluator.GetHandStrength(Hand(cards)).score;
 
-    [Fact] // J12
+    [Fact]
     public void SerializedHandIsDealtBack()
     {
         var deck = NewDeck();
@@ -42,7 +42,7 @@ public class CardTests
         Assert.Throws<ArgumentException>(() => deck.DealSpecificCards("AhKho"));
     }
 
-    [Fact] // J13
+    [Fact]
     public void BestStartingHandLeavesPlay()
     {
         var deck = NewDeck();
@@ -55,7 +55,7 @@ public class CardTests
         Assert.Empty(rest.Intersect(best));
     }
 
-    [Fact] // J13
+    [Fact]
     public void BestCommunityCardRaisesScore()
     {
         var deck = NewDeck();

@@ -18,7 +18,7 @@ public class LobbyTests
 
     private static List<Lobby> ServiceLobbies() => LobbyService.Instance.QueryLobbiesAsync().Result.Results;
 
-    [Fact] // J7
+    [Fact]
     public void CreateWithoutANameOnlyWarnsAndWithANameOpensTheLobbyThisDeviceHolds()
     {
         var screen = new LobbyScreen(output);
@@ -38,7 +38,7 @@ public class LobbyTests
         Assert.Equal("Guest", Assert.Single(lobby.Players).Data["PlayerName"].Value);
     }
 
-    [Fact] // J8
+    [Fact]
     public void EntriesShowTheLobbyAndBuyInAsksForLoginUntilSignedIn()
     {
         var screen = new LobbyScreen(output);

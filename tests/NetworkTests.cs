@@ -6,7 +6,7 @@ using Xunit;
 
 public class NetworkTests
 {
-    [Fact] // J11
+    [Fact]
     public void CardDataTravelsSuitThenRankAndReadsBackTheCard()
     {
         var database = ScriptableObject.CreateInstance<CardDatabase>();

@@ -13,7 +13,7 @@ public class OnlineTests
         return new OnlineGame(new StringReader(input), TextWriter.Null, mode, players);
     }
 
-    [Fact] // J9
+    [Fact]
     public void OnlineHandToShowdownKeepsTheChipsAndPaysTheWinner()
     {
         using var game = Game(string.Join("\n", Enumerable.Repeat("check", 8)), 2);
@@ -35,7 +35,7 @@ public class OnlineTests
         Assert.Equal(game.Mode.AllPlayers.Select(p => p.GetPlayerName() == winner ? 520 : 480), money);
     }
 
-    [Fact] // J9
+    [Fact]
     public void ThreeSeatsHoldOneRoleEachAndAFoldThatEndsTheStreetLeavesTwoAtTheShowdown()
     {
         // Preflop the last seat to act folds; the other two check the hand down.
@@ -53,7 +53,7 @@ public class OnlineTests
         Assert.Equal(2, atShowdown);
     }
 
-    [Fact] // J10
+    [Fact]
     public void UltimateWinnersRewardReachesTheServerAndAnUnknownNameIsOnlyLogged()
     {
         foreach (bool known in new[] { true, false })
@@ -75,7 +75,7 @@ public class OnlineTests
         }
     }
 
-    [Fact] // J9
+    [Fact]
     public void SidePotsAboveAnAllInAddUpOverEveryStreet()
     {
         using var game = Game("", 3);
@@ -99,7 +99,7 @@ public class OnlineTests
         Assert.Equal(new[] { b, c }, actions.sidePots[0].Value);
     }
 
-    [Fact] // J9
+    [Fact]
     public void TwoSidePotsOfTheSameSizeAreBothKept()
     {
         using var game = Game("", 4);
@@ -117,7 +117,7 @@ public class OnlineTests
         Assert.Equal(new[] { c, d }, actions.sidePots[1].Value);
     }
 
-    [Fact] // J11
+    [Fact]
     public void PlayerCardsShowFaceUpOnlyOnTheLocalSeat()
     {
         using var game = Game("", 3);
@@ -130,7 +130,7 @@ public class OnlineTests
         Assert.All(game.Mode.AllPlayers, p => Assert.Equal("As Kh", string.Join(" ", p.hand.Select(c => c.name))));
     }
 
-    [Fact] // J15
+    [Fact]
     public void SyncScaleSetsTheScale()
     {
         using var game = Game("", 2);

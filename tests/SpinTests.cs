@@ -27,7 +27,7 @@ public class SpinTests
     // Checks or calls, and folds a bet that would take all the human's chips.
     static string Stay(SpinGame game) => game.Mode.currentHighestBet == 0 ? "check" : Human(game).CallButton_Eligible() ? "call" : "fold";
 
-    [Fact] // J1
+    [Fact]
     public void NoInputEndsInYouLostWithChipsKept()
     {
         var game = Game(_ => null);
@@ -36,7 +36,7 @@ public class SpinTests
         Assert.All(game.Mode.AllPlayers, p => Assert.Equal($"Avatar_{p.normalPlayer.playerImageIndex}", p.playerImageUI.sprite.name));
     }
 
-    [Theory] // J2
+    [Theory]
     [InlineData("check", 0, 0)]
     [InlineData("call", 50, 50)]
     [InlineData("bet", 0, 20)]
@@ -64,7 +64,7 @@ public class SpinTests
         Assert.Equal(button == "fold", Human(game).GetFoldStatus());
     }
 
-    [Fact] // J2
+    [Fact]
     public void RaiseSendsSeatsThatActedBackToAct()
     {
         PlayerCore[] acted = null;
@@ -79,7 +79,7 @@ public class SpinTests
         Assert.All(acted, p => Assert.False(p.normalPlayer.HasPerformedAction));
     }
 
-    [Fact] // J3, J4
+    [Fact]
     public void AiSeatsDecideAndTheHumanSeesItsHand()
     {
         string description = null, expected = null;
@@ -99,7 +99,7 @@ public class SpinTests
         Assert.True(AdvancedPokerHandEvaluator.Instance.GetDetailedEquityFromChart("AA") > AdvancedPokerHandEvaluator.Instance.GetDetailedEquityFromChart("72o"));
     }
 
-    [Fact] // J1
+    [Fact]
     public void ShowdownPaysTheBetterHandNotTheHigherCardTotal()
     {
         var game = Game(_ => null);
@@ -116,7 +116,7 @@ public class SpinTests
         Assert.Equal(sevensMoney, sevens.GetPlayerMoney());
     }
 
-    [Fact] // J5
+    [Fact]
     public void EveryoneFoldingToOneSeatPaysItThePot()
     {
         PlayerCore last = null;
@@ -138,13 +138,13 @@ public class SpinTests
         Assert.True(paid > 0);
     }
 
-    [Fact] // J6
+    [Fact]
     public void LeaveLoadsTheLobby()
     {
         Assert.Equal("Lobby", Game(_ => "leave").Run(60));
     }
 
-    [Theory] // J14
+    [Theory]
     [InlineData(500)]
     [InlineData(5000)]
     public void StripsStopOnThePrize(int buyIn)
