@@ -819,11 +819,9 @@ public class BaseGameMode : MonoBehaviour
         {
             List<Card> playerHand = new List<Card>(player.hand);
             playerHand.AddRange(communityCards);
-            var (bestHand, baseScore) = PokerHandEvaluator.GetHandStrength(playerHand);
-            float handWeight = CalculateHandWeight(playerHand);
             // The evaluator's score already ranks the best five cards; adding the card total of all
             // seven would let unused cards decide, so equal hands split and the better hand wins.
-            float playerScore = baseScore;
+            var (bestHand, playerScore) = PokerHandEvaluator.GetHandStrength(playerHand);
 
             playerScores[player] = playerScore;
 
@@ -902,9 +900,7 @@ public class BaseGameMode : MonoBehaviour
         {
             List<Card> playerHand = new List<Card>(player.hand);
             playerHand.AddRange(communityCards);
-            float baseScore = PokerHandEvaluator.GetHandStrength(playerHand).Item2;
-            float handWeight = CalculateHandWeight(playerHand);
-            float playerScore = baseScore;
+            float playerScore = PokerHandEvaluator.GetHandStrength(playerHand).score;
 
             playerScores[player] = playerScore;
 

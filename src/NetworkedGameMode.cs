@@ -842,7 +842,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
     {
         if (eligiblePlayers.Count == 0) return;
 
-        // Calculate hand strengths and weights
+        // Calculate hand strengths
         float highestHandValue = 0;
         List<PlayerCore> winners = new List<PlayerCore>();
         Dictionary<PlayerCore, float> playerScores = new Dictionary<PlayerCore, float>();
@@ -852,10 +852,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
             List<Card> fullHand = new List<Card>(player.hand);
             fullHand.AddRange(communityCards);
 
-            var (handDescription, handValue) = PokerHandEvaluator.GetHandStrength(fullHand);
-            float handWeight = CalculateHandWeight(fullHand);
-
-            float totalScore = handValue;
+            var (handDescription, totalScore) = PokerHandEvaluator.GetHandStrength(fullHand);
 
             playerScores[player] = totalScore;
             player.networkPlayer.playerHandDescription = handDescription;
