@@ -227,8 +227,7 @@ public class BaseGameMode : MonoBehaviour
     }
     protected void UpdatePot()
     {
-        var fieldsStr = $"Port: {PotAmount}";
-        PotUI.text = fieldsStr;
+        PotUI.text = $"Port: {PotAmount}";
         chipSystem.UpdateMoney(PotAmount, false);
     }
     public void DealHoleCards()
@@ -307,7 +306,7 @@ public class BaseGameMode : MonoBehaviour
                 // chosen to improve it; before that, cards are random.
                 if (targetHand.Count >= favoringTurn)
                 {
-                    commonCard = deck.FindBestCommunityCard(targetHand, PokerHandEvaluator.GetHandStrength(targetHand).Item2);
+                    commonCard = deck.FindBestCommunityCard(targetHand, PokerHandEvaluator.GetHandStrength(targetHand).score);
                 }
             }
 

@@ -44,11 +44,11 @@ public static class CardExtensions
             string card2Notation = cards[1].GetFullPokerNotation();
 
             // Combine ranks and suits to create the starting hand notation
-            string[] ranks = new string[] { card1Notation, card2Notation }.ToArray();
+            string[] ranks = { card1Notation, card2Notation };
             string suited = cards[0].IsSuited(cards[1]) ? "s" : "o";
 
             // Return the starting hand notation followed by the suited/off-suit flag
-            return ranks[0] + ranks[1] + (suited == "s" ? "s" : "o");
+            return ranks[0] + ranks[1] + suited;
         }
         else
         {

@@ -127,7 +127,7 @@ public class GameManager : MonoBehaviour
                 {
                     // Online removal goes through the server by NetworkObject, so the player must
                     // carry one. A null player or one not in the list does nothing.
-                    networkedGameMode.RemoveFromPlayedPlayersServerRpc(((Component)player).GetComponent<NetworkObject>());
+                    networkedGameMode.RemoveFromPlayedPlayersServerRpc(player.GetComponent<NetworkObject>());
                 }
             }
             else
@@ -225,8 +225,7 @@ public class GameManager : MonoBehaviour
             evaluationCards.AddRange(activeGameMode.communityCards);
         }
 
-        var (handType, handValue) = PokerHandEvaluator.GetHandStrength(evaluationCards);
-        return (handType, handValue);
+        return PokerHandEvaluator.GetHandStrength(evaluationCards);
     }
 
     public float GetRewardMoney()

@@ -296,8 +296,8 @@ public class NetworkPlayer : NetworkBehaviour
         }
         if(!IsOwner) { return; } // hand unique to client calling function
         var handResult = GameManager.Instance.EvaluateHand(player.hand);
-        playerHandDescription = handResult.Item1;
-        playerHandStrength = handResult.Item2;
+        playerHandDescription = handResult.handType;
+        playerHandStrength = handResult.handValue;
         GameManager.Instance.networkedGameMode.handDescriptionUI.text = playerHandDescription;
     }
 

@@ -180,7 +180,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
         GameObject playerObject = Instantiate(playerPrefab, Vector3.zero, Quaternion.identity, spawnPosition);
 
         // Set the local scale of the player object to a specific value
-        playerObject.GetComponent<UnityEngine.RectTransform>().localScale = new Vector3(1f, 1f, 1f);
+        playerObject.GetComponent<RectTransform>().localScale = Vector3.one;
 
         playerObject.name = playerName;
         playerObject.transform.localScale = Vector3.one;
@@ -957,7 +957,7 @@ public partial class NetworkedGameMode : NetworkBehaviour
         {
             var player = winner.GetComponent<PlayerCore>();
             WinnerCardUI.text = $"{player.GetPlayerName()} is the winner!\n";
-            CloseBtn.gameObject.SetActive(true);
+            CloseBtn.SetActive(true);
         }
         
     }
@@ -1081,12 +1081,12 @@ public partial class NetworkedGameMode : NetworkBehaviour
     [ClientRpc]
     private void AnnounceWinnersClientRpc(string announcement)
     {
-        WinnerCardUI.text = $"{announcement}";
+        WinnerCardUI.text = announcement;
     }
 
     private bool IsUltimateWinner(List<PlayerCore> players)
     {
-        return players.Count((player => player.GetPlayerMoney() > 0)) == 1;
+        return players.Count(player => player.GetPlayerMoney() > 0) == 1;
     }
 
     // Remove a player AFTER he is broke

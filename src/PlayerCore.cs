@@ -598,7 +598,7 @@ public class PlayerCore : MonoBehaviour
     private string GetHandNotation()
     {
         // Sort hand by rank in descending order
-        var sortedHand = hand.OrderByDescending(card => (int)card.Rank).ToList();
+        var sortedHand = hand.OrderByDescending(card => card.Rank).ToList();
 
         // Convert cards to notation (A, K, Q, J, T, or number)
         string highCard = GetCardNotation(sortedHand[0]);
@@ -1169,7 +1169,7 @@ public class PlayerCore : MonoBehaviour
     }
     private float EvaluateHandStrength(List<Card> hand)
     {
-        return PokerHandEvaluator.GetHandStrength(hand).Item2; // Higher score = better hand
+        return PokerHandEvaluator.GetHandStrength(hand).score; // Higher score = better hand
     }
 
     private List<List<Card>> GetAllFiveCardCombinations(List<Card> allCards)

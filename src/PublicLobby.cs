@@ -14,7 +14,7 @@ public class PublicLobby : MonoBehaviour
 
         // Reward is players times stake, e.g. 3 players at stake "5000" gives 15000. int.Parse
         // throws on a non-numeric stake before any field is set.
-        int rewardAmount = players * (int.Parse(stakeAmount));
+        int rewardAmount = players * int.Parse(stakeAmount);
         lobbyID = joinLobbyID;
         lobbyNameUI.text = lobbyName;
         // Kept as text and parsed again on buy-in.
