@@ -129,7 +129,7 @@ public class BaseGameMode : MonoBehaviour
             playerCore.normalPlayer.playerName = AssignRandomName();
             // AssignRandomName removes each chosen name, so availableNames must hold at least as
             // many names as AI seats.
-            player.GetComponent<RectTransform>().localScale = new(1, 1, 1);
+            player.GetComponent<RectTransform>().localScale = Vector3.one;
         }
         else if (AuthenticationService.Instance.IsSignedIn)
         {
@@ -463,7 +463,7 @@ public class BaseGameMode : MonoBehaviour
         // Get the current dealer player
         Transform dealerPosition = ActivePlayers[dealerIndex].FindButtonPosition();
         dealerButton.transform.SetParent(dealerPosition);
-        dealerButton.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
+        dealerButton.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
     }
     IEnumerator PokerRound()
     {
