@@ -451,11 +451,11 @@ public class BaseGameMode : MonoBehaviour
     }
 
     // Function to rotate indices in a circular manner
-    public int WrapPositionAmongAllPlayers(int a)
+    public int WrapPositionAmongAllPlayers(int index)
     {
-        // With a = index - 1 this moves one seat back: with 4 players, index 0 gives (0-1+4)%4 = 3.
-        // Negative results are avoided only while a >= -Count.
-        return (a + ActivePlayers.Count) % ActivePlayers.Count;
+        // With index - 1 this moves one seat back: with 4 players, index 0 gives (0-1+4)%4 = 3.
+        // Negative results are avoided only while index >= -Count.
+        return (index + ActivePlayers.Count) % ActivePlayers.Count;
     }
 
     protected void MoveDealerButton()

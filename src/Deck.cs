@@ -165,7 +165,7 @@ public class Deck : MonoBehaviour
         {
             // Takes the first two cards of this rank in cardDeck order, so each rank adds at most
             // one pair.
-            List<Card> pocketPair = GetFourOfAKind(allCards, rank);
+            List<Card> pocketPair = GetPocketPair(allCards, rank);
             if (pocketPair.Count == 2) // Check if we have exactly 2 cards of this rank
             {
                 possibleHands.Add(pocketPair);
@@ -189,7 +189,7 @@ public class Deck : MonoBehaviour
                        .ToList();
     }
 
-    private List<Card> GetFourOfAKind(List<Card> allCards, Rank rank)
+    private List<Card> GetPocketPair(List<Card> allCards, Rank rank)
     {
         return allCards
             .Where(card => card.Rank == rank)

@@ -43,7 +43,7 @@ public class NetworkPlayer : NetworkBehaviour
         if(NetworkManager == null || !NetworkManager.IsListening)
         {
             // This is not the server or a client, so we exit early.
-            // remember switching scenes can cause late p ev rpc calls which mean failures. Make sure only applicable players find others.
+            // remember switching scenes can cause late rpc calls which mean failures. Make sure only applicable players find others.
             return;
         }
 
@@ -153,7 +153,7 @@ public class NetworkPlayer : NetworkBehaviour
         if(NetworkManager == null || !NetworkManager.IsListening)
         {
             // This is not the server or a client, so we exit early.
-            // remember switching scenes can cause late p ev rpc calls which mean failures. Make sure only applicable players find others.
+            // remember switching scenes can cause late rpc calls which mean failures. Make sure only applicable players find others.
             return;
         }
         

@@ -929,9 +929,9 @@ public partial class NetworkedGameMode : NetworkBehaviour
 
             try
             {
-                PlayerResponse players = JsonConvert.DeserializeObject<PlayerResponse>(request.downloadHandler.text);
+                PlayerResponse player = JsonConvert.DeserializeObject<PlayerResponse>(request.downloadHandler.text);
 
-                RewardUltimateWinnerServerRpc(winner, players.Id);
+                RewardUltimateWinnerServerRpc(winner, player.Id);
             }
             catch (Exception ex)
             {
