@@ -1,7 +1,6 @@
 using UnityEngine.UI;
 using TMPro;
 using UnityEngine;
-using static UnityEngine.UIElements.ListView;
 using Unity.Netcode;
 using Unity.Collections;
 

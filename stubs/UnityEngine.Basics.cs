@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine API (Debug, Time, Random, Mathf, vectors, Color, PlayerPrefs, SceneManager,
-// UIElements.ListView), written from the game's callers, not from Unity's source.
+// Stand-in for the Unity engine API (Debug, Time, Random, Mathf, vectors, Color, PlayerPrefs, SceneManager),
+// written from the game's callers, not from Unity's source.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -142,10 +142,4 @@ namespace UnityEngine.SceneManagement
         // Destroys the current scene's objects (not prefabs, not DontDestroyOnLoad ones) at once, then calls Engine.SceneLoader.
         public static void LoadScene(string sceneName) => Engine.LoadScene(sceneName);
     }
-}
-
-namespace UnityEngine.UIElements
-{
-    // Only named by a using static in the game.
-    public class ListView { }
 }
