@@ -926,15 +926,6 @@ public class BaseGameMode : MonoBehaviour
         ShowWinners(winners, playerScores);
         PromoteWinners(winners);
     }
-    protected static float CalculateHandWeight(List<Card> hand)
-    {
-        float weight = 0;
-        foreach (var card in hand)
-        {
-            weight += card.Value;
-        }
-        return weight;
-    }
     protected void ShowWinners(List<PlayerCore> winners, Dictionary<PlayerCore, float> playerScores)
     {
         ShowCards();

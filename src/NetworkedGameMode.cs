@@ -999,19 +999,6 @@ public partial class NetworkedGameMode : NetworkBehaviour
         NetworkManager.Singleton.Shutdown();
     }
 
-    // calculate hand weight 
-    protected static float CalculateHandWeight(List<Card> hand)
-    {
-        float weight = 0;
-
-        foreach (var card in hand)
-        {
-            weight += card.Value;
-        }
-
-        return weight;
-    }
-
     protected void PromoteWinners(List<PlayerCore> winners)
     {
         // Remove all winners from the BrokePlayers list
